@@ -1,0 +1,18 @@
+/*
+ * Int32-typed AlfColumn; its Read override reads nothing and leaves the stream position unchanged.
+ */
+using System.IO;
+
+namespace Connectivity.Library.Common.AlfDB
+{
+	public class AlfInt32Column : AlfColumn
+	{
+        public AlfInt32Column(string name) : base(name)
+        {
+        }
+
+        public override void Read(BinaryReader input, long size)
+        {
+        }
+    }
+}
