@@ -9,7 +9,6 @@ using System;
 using System.IO;
 using System.Xml;
 using Connectivity.Library.Common.XML;
-using Connectivity.Library.Common.Exceptions;
 
 namespace Connectivity.Library.Common.AlfDB
 {

@@ -2,13 +2,10 @@ using System.Xml;
 
 namespace Connectivity.Library.Common.XML
 {
-	public class XmlUtil
+	public static class XmlUtil
 	{
-		public XmlUtil()
-		{
-		}
 
-		public static XmlElement AddElement(XmlNode objNode, string strName, string strValue)
+		public static XmlElement AddElement(this XmlNode objNode, string strName, string strValue)
 		{
 			XmlDocument objDoc = objNode.OwnerDocument;
 			if (objDoc == null)
@@ -29,7 +26,7 @@ namespace Connectivity.Library.Common.XML
 			return foo;
 		}
 
-		public static XmlAttribute AddAttribute(XmlNode objNode, string strName, string strValue)
+		public static XmlAttribute AddAttribute(this XmlNode objNode, string strName, string strValue)
 		{
 			XmlDocument objDoc = objNode.OwnerDocument;
 			if (objDoc == null)

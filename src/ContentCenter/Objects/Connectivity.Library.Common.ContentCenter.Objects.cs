@@ -9,7 +9,6 @@
 using Inventor;
 using Connectivity.Library.Common.ContentCenter.Objects.ContentPackage;
 using System.Xml.Serialization;
-using Connectivity.Library.Common.ErrorHandling;
 
 
 namespace Connectivity.Library.Common.ContentCenter.Objects

@@ -5,6 +5,9 @@ using System.Collections;
 using System.Collections.Generic;
 using CCServerProxies.Security;
 using CCServerProxies.Content;
+using Package = Connectivity.Library.Common.ContentCenter.Objects.ContentPackage.Package;
+using PackageObjectType = Connectivity.Library.Common.ContentCenter.Objects.ContentPackage.PackageObjectType;
+using PackagePacket = Connectivity.Library.Common.ContentCenter.Objects.ContentPackage.PackagePacket;
 
 namespace Connectivity.Library.Common.ContentCenter.Objects
 {

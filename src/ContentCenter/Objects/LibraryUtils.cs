@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Connectivity.Core.Exceptions;
-using Connectivity.Library.Common.ContentCenter.Exceptions;
 using Connectivity.Library.Common.ContentCenter.Objects.ContentPackage;
 using CCServerProxies.Content;
 using CCServerProxies.KnowledgeLibrary;

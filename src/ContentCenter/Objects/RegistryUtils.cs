@@ -1,4 +1,3 @@
-using Connectivity.Library.Common.ContentCenter.Properties;
 
 using Microsoft.Win32;
 

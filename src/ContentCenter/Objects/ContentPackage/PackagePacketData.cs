@@ -242,7 +242,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
         {
             System.IO.FileStream FS = new System.IO.FileStream(sFilename, System.IO.FileMode.Open);
             byte[] byData = new Byte[FS.Length];
-            FS.ReadExactly (byData);
+            FS.Read(byData, 0, byData.Length);
             this.SetDataUncompressedBytes(byData);
             FS.Close();
         }
