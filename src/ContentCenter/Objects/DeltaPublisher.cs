@@ -25,7 +25,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		private const string xPath_RevisionDepthAttr	=   "@Depth";
 		private const string xPath_DerivedRevision		=	"/DerivedFamilyInfo/@Depth";
 
-		private const string XmlSchemaNamespace = "http://schema.example/msd/plm/schema/library";
+		private const string XmlSchemaNamespace = "http://www.autodesk.com/msd/plm/schema/library";
 		
 		public DeltaPublisher(Guid familyGuid)
 		{
