@@ -27,5 +27,9 @@ namespace CCServerProxies.Content
     {
         [XmlAttribute("lang", Namespace = "http://www.w3.org/XML/1998/namespace")]
         public string lang;
+
+        // The return and constraint elements, as SetQuery writes them.
+        [XmlAnyElement]
+        public System.Xml.XmlElement[] items;
     }
 }
