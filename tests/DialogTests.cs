@@ -21,6 +21,11 @@ namespace Connectivity.Library.Common.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
+        private static byte[] Png(Image image)
+        {
+            return (byte[])new ImageConverter().ConvertTo(image, typeof(byte[]));
+        }
+
         // Labels and click results share their names; presets are the answers each default button gives.
         [Theory]
         [InlineData(MessageButtons.OK, "OK", "OK")]
@@ -29,7 +34,7 @@ namespace Connectivity.Library.Common.Tests
         [InlineData(MessageButtons.YesNo, "Yes|No", "Yes|No")]
         [InlineData(MessageButtons.AbortRetryIgnore, "Abort|Retry|Ignore", "Abort|Retry|Ignore")]
         [InlineData(MessageButtons.YesNoCancel, "Yes|No|Cancel", "Yes|No|Cancel")]
-        public void MessageBoxButtonsGetLabelsPresetFocusAndClickResults(MessageButtons set, string labels, string presets)
+        public void MessageBoxButtonsGetLabelsPresetFocusSpacingAndClickResults(MessageButtons set, string labels, string presets)
         {
             string[] names = labels.Split('|'), preset = presets.Split('|');
             for (int i = 0; i < names.Length; i++)
@@ -37,7 +42,11 @@ namespace Connectivity.Library.Common.Tests
                 var form = new MessageBoxForm("Text", "Caption", set, MessageIcon.None, (MessageDefaultButton)(i << 8));
                 Button[] buttons = { form.btnButton1, form.btnButton2, form.btnButton3 };
                 for (int k = 0; k < names.Length; k++)
+                {
                     Assert.Equal(names[k], buttons[k].Text);
+                    if (k > 0)
+                        Assert.Equal(10, buttons[k].Left - buttons[k - 1].Right);
+                }
                 Assert.Same(buttons[i], form.ActiveControl);
                 Assert.Equal(preset[i], form.DialogResult.ToString());
                 int click = (i + 1) % names.Length;
@@ -76,6 +85,18 @@ namespace Connectivity.Library.Common.Tests
         {
             var help = TestHost.App.HelpManager;
             return help.LastHelpFile == null ? null : help.LastHelpFile + "|" + help.LastTopic;
+        }
+
+        [Fact]
+        public void StopShowsTheSameRedCrossAsErrorAndHand()
+        {
+            byte[] Shown(MessageIcon icon)
+            {
+                using (var form = new MessageBoxForm("Text", "Caption", MessageButtons.OK, icon))
+                    return Png(Find<PictureBox>(form, "picIcon").Image);
+            }
+            Assert.Equal(Shown(MessageIcon.Error), Shown(MessageIcon.Stop));
+            Assert.Equal(Shown(MessageIcon.Hand), Shown(MessageIcon.Stop));
         }
 
         [Theory]

@@ -182,7 +182,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     image = SystemIcons.Question.ToBitmap();
                     break;
                 case MessageIcon.Stop:
-                    image = SystemIcons.Shield.ToBitmap();
+                    image = SystemIcons.Hand.ToBitmap();
                     break;
                 case MessageIcon.Warning:
                     image = SystemIcons.Warning.ToBitmap();
@@ -391,7 +391,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                         {
                             btnButton2.Left = (Width - size.Width) / 2;
                             btnButton1.Left = btnButton2.Left - 10 - size.Width;
-                            btnButton3.Left = btnButton2.Left + 10;
+                            btnButton3.Left = btnButton2.Left + 10 + size.Width;
                             break;
                         }
                     default:
