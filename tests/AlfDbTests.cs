@@ -110,9 +110,11 @@ namespace Connectivity.Library.Common.Tests
         [Fact]
         public void DatabaseFoundThroughTheHostsRegistryKeyServesItsFiles()
         {
-            const string Base = @"SOFTWARE\Autodesk\Inventor\", Ver = "AlfDbTests";
+            // The key the host writes; the test sets its own version and puts back what was there.
+            const string Base = @"SOFTWARE\Autodesk\Inventor\", Ver = "AlfDbTests", Current = Base + "Current Version";
+            bool existed = Registry.CurrentUser.OpenSubKey(Current) != null;
             Database db;
-            using (RegistryKey current = Registry.CurrentUser.CreateSubKey(Base + "Current Version"))
+            using (RegistryKey current = Registry.CurrentUser.CreateSubKey(Current))
             {
                 object old = current.GetValue("RegistryVersion");
                 current.SetValue("RegistryVersion", Ver);
@@ -123,6 +125,7 @@ namespace Connectivity.Library.Common.Tests
                 {
                     if (old != null) current.SetValue("RegistryVersion", old); else current.DeleteValue("RegistryVersion");
                     Registry.CurrentUser.DeleteSubKeyTree(Base + Ver);
+                    if (!existed) Registry.CurrentUser.DeleteSubKey(Current);
                 }
             }
             Assert.Equal(m_dir, db.Location);
