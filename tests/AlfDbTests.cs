@@ -78,6 +78,19 @@ namespace Connectivity.Library.Common.Tests
         }
 
         [Fact]
+        public void CompressedDataFileReturnsEntryByNameInAnyCase()
+        {
+            string path = Path.Combine(m_dir, "table.alfcf");
+            WriteData(path, ("Bolt.xml", 10, 0x1234, new byte[] { 1, 2, 3 }), ("Nut.xml", 20, 0x5678, new byte[] { 4, 5 }));
+            var cdf = new CompressedDataFile(path);
+
+            CompressedData data = cdf["NUT.XML"];
+            Assert.Equal(2, cdf.Count);
+            Assert.Equal(new byte[] { 4, 5 }, data.m_compData);
+            Assert.Equal((0x5678, 2, 20), (data.m_intCRC, data.m_intCompSize, data.m_intUncompSize));
+        }
+
+        [Fact]
         public void TranslationsBuildAStringTablePerLanguageInItsCodePageAndFromDeltaFiles()
         {
             var texts = new Dictionary<string, (int cp, string text)>

@@ -92,7 +92,7 @@ public class CompressedDataFile
             var intCheckSum = m_input.ReadInt32();
             var buf = m_input.ReadBytes(intSize);
 
-            return new CompressedData(intOriginalSize, intSize, intCheckSum, buf);
+            return new CompressedData(intCheckSum, intSize, intOriginalSize, buf);
         }
     }
 }
