@@ -1,6 +1,12 @@
 // Replaces the content server's package proxy types (CCServerProxies.Content), the wire form of a
-// content package that PackageMarshaler converts to and from.
+// content package that PackageMarshaler converts to and from. The server data folder keeps each
+// family's package in this form (XmlSerializer, root "Package"), e.g.
+//   <Package><object objectid="..."><type name="Family" namespace="..." revision="...">
+//     <packet aspect="FamilyTable" namespace="..." index="en-US">
+//       <data format="xml" sizeuncompressed="9" compression="CompressionMethodNone">base64</data>
+//   </packet></type></object><relation name="..." namespace="..." objecta="..." objectb="..."/></Package>
 using System;
+using System.Xml.Serialization;
 
 namespace CCServerProxies.Content
 {
@@ -14,46 +20,46 @@ namespace CCServerProxies.Content
 
     public class Package
     {
-        public PackageObject[] @object;
-        public ObjectRelation[] relation;
+        [XmlElement] public PackageObject[] @object;
+        [XmlElement] public ObjectRelation[] relation;
     }
 
     public class PackageObject
     {
-        public string objectid;
-        public PackageObjectType[] type;
+        [XmlAttribute] public string objectid;
+        [XmlElement] public PackageObjectType[] type;
     }
 
     public class ObjectRelation
     {
-        public string name;
-        public string @namespace;
-        public string objecta;
-        public string objectb;
+        [XmlAttribute] public string name;
+        [XmlAttribute] public string @namespace;
+        [XmlAttribute] public string objecta;
+        [XmlAttribute] public string objectb;
     }
 
     public class PackageObjectType
     {
-        public string name;
-        public string @namespace;
-        public Guid revision;
-        public PackagePacket[] packet;
+        [XmlAttribute] public string name;
+        [XmlAttribute] public string @namespace;
+        [XmlAttribute] public Guid revision;
+        [XmlElement] public PackagePacket[] packet;
     }
 
     public class PackagePacket
     {
-        public string aspect;
-        public string @namespace;
-        public string index;
+        [XmlAttribute] public string aspect;
+        [XmlAttribute] public string @namespace;
+        [XmlAttribute] public string index;
         public PackagePacketData data;
     }
 
     public class PackagePacketData
     {
-        public string format;
-        public string schema;
-        public long sizeuncompressed;
-        public byte[] Value;
-        public DataCompressionMethods compression;
+        [XmlAttribute] public string format;
+        [XmlAttribute] public string schema;
+        [XmlAttribute] public long sizeuncompressed;
+        [XmlText] public byte[] Value;
+        [XmlAttribute] public DataCompressionMethods compression;
     }
 }
