@@ -70,6 +70,17 @@ namespace Connectivity.Library.Common.Tests
             Assert.False(search.Search(m_sc, "en-US", false)); // every library failed
         }
 
+        [Fact]
+        public void ANewQueryLeavesTheCallersLibrariesAlone()
+        {
+            SearchUtility search = new SearchUtility();
+            Dictionary<string, string> libraries = Libraries();
+            search.SetQuery(Query(""), libraries);
+            search.SetQuery(Query(""), libraries);
+            Assert.Equal(2, libraries.Count);
+            Assert.True(search.Search(m_sc, "", false));
+        }
+
         public static IEnumerable<object[]> Constraints() => new[]
         {
             new object[] { "", "A1 M6x20|A2 M8x20|B1|C1 1/4-20" }, // a parameter returned does not filter

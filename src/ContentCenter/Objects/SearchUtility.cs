@@ -567,7 +567,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
 			if ( libGUIDs.Count == 0 )
 			{
-				mLibraryIds =  libs;
+				mLibraryIds = new Dictionary<string, string>(libs);
 			}
 			else
 			{
