@@ -1660,7 +1660,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				// DataTypeDomainFeatures
 				index = "DataTypeDomain";
 			}
-			else if (packetIndex.IndexOf("StandardPart", StringComparison.OrdinalIgnoreCase) != -1)
+			else if (packetIndex.IndexOf("StandardPart", StringComparison.OrdinalIgnoreCase) != -1 && packetIndex.IndexOf("TubeAndPipe", StringComparison.OrdinalIgnoreCase) == -1)
 			{
 				index = "StandardPartsDomain";
 			}
