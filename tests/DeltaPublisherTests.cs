@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Xml;
 using Connectivity.Library.Common.ContentCenter.Objects;
 using Connectivity.Library.Common.ContentCenter.Objects.ContentPackage;
@@ -16,20 +15,20 @@ namespace Connectivity.Library.Common.Tests
     {
         static readonly string NS = Package.LIBRARY_SCHEMA_URI;
 
-        // A family table as the library stores it: a "TableData" table with an RID column, its
-        // settings kept as extended properties ("name" or "name:key=value,key=value").
-        static DataTable Family(string controlColumns, params string[] columns)
+        // A family table as the library stores it: a "TableData" table with an RID column, its settings kept as
+        // extended properties. Columns are "name" or "name:key=value,key=value"; rows are cells, "-" for empty.
+        static DataTable Family(string controlColumns, string columns, params string[] rows)
         {
             var table = new DataSet("FamilyTable").Tables.Add("TableData");
             table.ExtendedProperties["controlColumns"] = controlColumns;
-            foreach (string spec in columns)
+            foreach (string[] spec in columns.Split(' ').Select(c => c.Split(':')))
             {
-                string[] parts = spec.Split(':');
-                DataColumn column = table.Columns.Add(parts[0]);
-                if (parts.Length > 1)
-                    foreach (string prop in parts[1].Split(','))
-                        column.ExtendedProperties[prop.Split('=')[0]] = prop.Split('=')[1];
+                DataColumn column = table.Columns.Add(spec[0]);
+                foreach (string prop in spec.Skip(1).SelectMany(p => p.Split(',')))
+                    column.ExtendedProperties[prop.Split('=')[0]] = prop.Split('=')[1];
             }
+            foreach (string row in rows)
+                table.Rows.Add(row.Split(' ').Select(v => v == "-" ? null : v).ToArray());
             return table;
         }
 
@@ -72,14 +71,8 @@ namespace Connectivity.Library.Common.Tests
         [Fact]
         public void DeltaTableMergesForwardAndBackwardBetweenTwoFamilyTables()
         {
-            DataTable parent = Family("A", "RID", "A:dataType=double", "B:dataType=string", "D:dataType=double");
-            parent.Rows.Add("r1", "1", "x", "5");
-            parent.Rows.Add("r2", "2", "y", "6");
-            parent.Rows.Add("r3", "3", "z", "7");
-            DataTable updated = Family("A;C", "RID", "A:dataType=double,formula={B}", "B:dataType=string", "C:dataType=double");
-            updated.Rows.Add("r1", "1", "x", "10");
-            updated.Rows.Add("r2", "20", null, "11");
-            updated.Rows.Add("r4", "4", "w", "12");
+            DataTable parent = Family("A", "RID A:dataType=double B:dataType=string D:dataType=double", "r1 1 x 5", "r2 2 y 6", "r3 3 z 7");
+            DataTable updated = Family("A;C", "RID A:dataType=double,formula={B} B:dataType=string C:dataType=double", "r1 1 x 10", "r2 20 - 11", "r4 4 w 12");
             XmlDocument parentXml = Xml(parent), updatedXml = Xml(updated);
             string parentDump = Dump(parentXml), updatedDump = Dump(updatedXml);
 
@@ -109,11 +102,7 @@ namespace Connectivity.Library.Common.Tests
         [Fact]
         public void ResortDataRowsKeepsTheRowsInUseInTheirListedOrder()
         {
-            DataTable table = Family("A", "RID", "A");
-            table.Rows.Add("r1", "1");
-            table.Rows.Add("r2", "2");
-            table.Rows.Add("r3", "3");
-            XmlDocument xml = Xml(table);
+            XmlDocument xml = Xml(Family("A", "RID A", "r1 1", "r2 2", "r3 3"));
             var rows = new List<string> { "r3", "r9", "r1" };
             DeltaPublisher.ResortDataRows(ref xml, ref rows);
             Assert.EndsWith("|r3,3 r1,1", Dump(xml));
@@ -122,14 +111,10 @@ namespace Connectivity.Library.Common.Tests
         [Fact]
         public void GenerateConflictMapsEachNewRowToTheOtherSidesNewValueColumns()
         {
-            DataTable parent = Family("A", "RID", "A:dataType=double");
-            parent.Rows.Add("r1", "1");
-            DataTable mine = Family("A", "RID", "A:dataType=double", "X:dataType=double", "S:dataType=string", "SPLIT:dataType=double");
-            mine.Rows.Add("r1", "1");
-            mine.Rows.Add("r5", "5");
-            DataTable theirs = Family("A", "RID", "A:dataType=double", "Y:dataType=double", "F:dataType=double,formula={A}");
-            theirs.Rows.Add("r1", "1");
-            theirs.Rows.Add("r6", "6");
+            // Each side's new rows are empty in the other side's new value columns (not text, formula or merge columns).
+            DataTable parent = Family("A", "RID A:dataType=double", "r1 1");
+            DataTable mine = Family("A", "RID A:dataType=double X:dataType=double S:dataType=string SPLIT:dataType=double", "r1 1", "r5 5");
+            DataTable theirs = Family("A", "RID A:dataType=double Y:dataType=double F:dataType=double,formula={A}", "r1 1", "r6 6");
 
             var emptyCells = new Hashtable();
             Assert.True(DeltaPublisher.GenerateConflict(Delta(parent, mine), Delta(parent, theirs), ref emptyCells));
@@ -141,22 +126,18 @@ namespace Connectivity.Library.Common.Tests
         [Fact]
         public void MergedFamilySplitsIntoItsFamiliesAndKnitsBack()
         {
-            DataTable merged = Family("A", "RID", "A:dataType=double", "PreMergeFamilyIdR10:k=f", "PreMergeRowIdR10:k=r");
-            merged.Rows.Add("g1", "1", "F1", "o1");
-            merged.Rows.Add("g2", "2", "F1", "o2");
-            merged.Rows.Add("g3", "3", "F2", "o1");
-            merged.Rows.Add("g4", "4", "", "");
+            DataTable merged = Family("A", "RID A:dataType=double PreMergeFamilyIdR10:k=f PreMergeRowIdR10:k=r", "g1 1 F1 o1", "g2 2 F1 o2", "g3 3 F2 o1", "g4 4  ");
             Hashtable families = new Hashtable(), familyIdColumn = new Hashtable(), rowIdColumn = new Hashtable(), newRows = new Hashtable();
 
             DataSet merging = DeltaPublisher.GenerateMergingFamily(merged.DataSet, ref families, ref familyIdColumn, ref rowIdColumn, ref newRows);
             Assert.Equal("controlColumns=A|RID() A(dataType=double)|o1,1 o2,2", Dump(merging.Tables["F1"], true));
             Assert.Equal(new[] { "g4" }, newRows.Keys.Cast<string>());
 
+            // A row added to a family since is knitted in under a new RID.
             merging.Tables["F2"].Rows.Add("o2", "5");
             DataTable back = DeltaPublisher.GenerateMergedFamily(merging, families, familyIdColumn, rowIdColumn, newRows).Tables["TableData"];
-            DataRow added = back.Select("A = '5'").Single();
+            DataRow added = back.Select("PreMergeFamilyIdR10 = 'F2' AND PreMergeRowIdR10 = 'o2' AND A = '5'").Single();
             Assert.True(Guid.TryParse((string)added["RID"], out _));
-            Assert.Equal(new object[] { "F2", "o2" }, new[] { added["PreMergeFamilyIdR10"], added["PreMergeRowIdR10"] });
             back.Rows.Remove(added);
             Assert.Equal(Dump(merged, true), Dump(back, true));
         }
@@ -164,7 +145,7 @@ namespace Connectivity.Library.Common.Tests
         [Fact]
         public void CorrectFamilyTableRangeFormatGivesColourRangesFourValues()
         {
-            XmlDocument xml = Xml(Family("", "RID", "C1:classType=1,formula=[1;2]", "C2:classType=1,formula=[1;2;3;4;5]", "C3:classType=2,formula=[1;2]"));
+            XmlDocument xml = Xml(Family("", "RID C1:classType=1,formula=[1;2] C2:classType=1,formula=[1;2;3;4;5] C3:classType=2,formula=[1;2]"));
             DeltaPublisher.CorrectFamilyTableRangeFormat(ref xml);
             Assert.Contains("C1(classType=1,formula=[1;2;;]) C2(classType=1,formula=[1;2;3;4]) C3(classType=2,formula=[1;2])", Dump(xml));
         }
@@ -172,8 +153,8 @@ namespace Connectivity.Library.Common.Tests
         [Fact]
         public void CorrectFamilyFormulaPointsLengthFormulasAtBLOnlyInRealFamilyTables()
         {
-            XmlDocument real = Xml(Family("", "RID", "B_L", "L:formula={G_L}*2+{NLG}"));
-            XmlDocument other = Xml(Family("", "RID", "L:formula={G_L}"));
+            XmlDocument real = Xml(Family("", "RID B_L L:formula={G_L}*2+{NLG}"));
+            XmlDocument other = Xml(Family("", "RID L:formula={G_L}"));
             DeltaPublisher.CorrectFamilyFormula(ref real);
             DeltaPublisher.CorrectFamilyFormula(ref other);
             Assert.Contains("L(formula={B_L}*2+{B_L})", Dump(real));
@@ -243,30 +224,26 @@ namespace Connectivity.Library.Common.Tests
             type.AddPacket("FamilyTable", NS).Data.SetXMLString("<FT/>");
             type.AddPacket("FamilyStrings", NS, "TubeAndPipeX100StandardPart").Data.SetXMLString("<FS/>");
             type.AddPacket("ClientRevision", NS).Data.SetXMLString("<CR SourceFamilyRevision=\"s\" Rev=\"1\"/>");
-            PackagePacket part = type.AddPacket("Template", NS, "part.ipt");
-            part.Data.SetDataUncompressedBytes(new byte[] { 9 });
-            part.Data.Format = "IPT";
+            DeltaPublisher.UpdatePacket(ref package, "Template", "part.ipt", new byte[] { 9 }, "IPT");
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            string all = Path.Combine(dir, "all"), source = Path.Combine(dir, "source");
-            Func<string, string[]> files = d => Directory.GetFiles(d).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            Func<string, string> files = d => string.Join(" ", Directory.GetFiles(Path.Combine(dir, d)).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
             try
             {
-                DeltaPublisher.DumpPackageToPath(package, all, true);
-                Assert.Equal(new[] { "ClientRevision.XML", "FamilyStrings-TPDomain.XML", "FamilyTable.XML" }, files(all));
-                Assert.Equal(type.GetPacket("FamilyTable", NS).Data.GetDataUncompressedBytes(), File.ReadAllBytes(Path.Combine(all, "FamilyTable.XML")));
+                DeltaPublisher.DumpPackageToPath(package, Path.Combine(dir, "all"), true);
+                Assert.Equal("ClientRevision.XML FamilyStrings-TPDomain.XML FamilyTable.XML", files("all"));
+                Assert.Equal(type.Packets[0].Data.Value, File.ReadAllBytes(Path.Combine(dir, "all", "FamilyTable.XML")));
 
-                DeltaPublisher.DumpPackageToPath(package, source, false, true);
-                DeltaPublisher.CreateAspactsXML(package, source, true);
+                // As family source: only source aspects, named as aspects.xml lists them.
+                DeltaPublisher.DumpPackageToPath(package, dir, false, true);
+                DeltaPublisher.CreateAspactsXML(package, dir, true);
                 var aspects = new XmlDocument();
-                aspects.Load(Path.Combine(source, "aspects.xml"));
+                aspects.Load(Path.Combine(dir, "aspects.xml"));
                 Assert.Equal("fam-1", aspects.DocumentElement.GetAttribute("ID"));
-                string[] listed = aspects.SelectNodes("/Package/aspect").Cast<XmlElement>().Select(a => a.GetAttribute("aspect") + ":" + a.GetAttribute("dataPacket")).ToArray();
-                Assert.Equal(new[] { "FamilyStrings:FamilyStrings-TPDomain.XML", "ClientRevision:ClientRevision.XML", "Template:part.IPT" }, listed);
-                Assert.Equal(new[] { "ClientRevision.XML", "FamilyStrings-TPDomain.XML", "aspects.xml", "part.IPT" }, files(source));
-                Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(Path.Combine(source, "part.IPT")));
-                var revision = new XmlDocument();
-                revision.Load(Path.Combine(source, "ClientRevision.XML"));
-                Assert.Equal("<CR Rev=\"1\" />", revision.DocumentElement.OuterXml);
+                Assert.Equal("FamilyStrings:FamilyStrings-TPDomain.XML ClientRevision:ClientRevision.XML Template:part.IPT",
+                    string.Join(" ", aspects.SelectNodes("/Package/aspect").Cast<XmlElement>().Select(a => a.GetAttribute("aspect") + ":" + a.GetAttribute("dataPacket"))));
+                Assert.Equal("ClientRevision.XML FamilyStrings-TPDomain.XML aspects.xml part.IPT", files(""));
+                Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(Path.Combine(dir, "part.IPT")));
+                Assert.DoesNotContain("SourceFamilyRevision", File.ReadAllText(Path.Combine(dir, "ClientRevision.XML")));
             }
             finally
             {

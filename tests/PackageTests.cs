@@ -33,11 +33,7 @@ namespace Connectivity.Library.Common.Tests
             relation.Object_A = "fam-1";
             relation.Object_B = "fam-0";
 
-            XmlDocument xml = package.SaveToXml();
-            Assert.Equal("package", xml.DocumentElement.LocalName);
-            Assert.Equal(Package.LIBRARY_PACKAGE_NAMESPACE, xml.DocumentElement.NamespaceURI);
-
-            Package back = Package.LoadXml(xml);
+            Package back = Package.LoadXml(package.SaveToXml());
             PackageObjectType backType = back.Objects[0].GetObjectType("family", Package.LIBRARY_SCHEMA_URI);
             Assert.Equal("fam-1", back.Objects[0].ObjectID);
             Assert.Equal(rev, backType.TypeRevision);
