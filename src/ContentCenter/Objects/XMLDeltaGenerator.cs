@@ -426,7 +426,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     }
                     else
                     {
-                        if (Id.IgnoreNode(newNode))
+                        if (Id.IgnoreNode(origChild))
                         {
                             origChild = origChild.NextSibling;
                             continue;

@@ -275,6 +275,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                             {
                                 destElem.SetAttribute(attr.Name, attr.Value);
                             }
+                            destElem.RemoveAttribute(CC_STATUS);
                         }
                         if (IsStatusOn(Action.kAttributeDeleted) && dest != null)
                         {
