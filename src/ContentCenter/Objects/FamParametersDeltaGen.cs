@@ -1,7 +1,9 @@
-using System;
-
 namespace Connectivity.Library.Common.ContentCenter.Objects
 {
+    /// <summary>
+    /// Deltas of the FamilyParameters aspect, kept in FamilyParamDelta. A Category is matched by its
+    /// text, a Parameter by the CategoryParameter of its CategoryParameterRef.
+    /// </summary>
     public class FamParametersDeltaGen : AspectDeltaGenerator
     {
         public FamParametersDeltaGen(ContentPackage.PackageObjectType original, ContentPackage.PackageObjectType changed)
@@ -11,6 +13,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
         public override void ProvideAmbiguousNodeIDs(XMLDeltaGenerator toGenerator)
         {
+            toGenerator.AddNodeIdentifier("Category", new XMLNodeIdentifier());
+            toGenerator.AddNodeIdentifier("Parameter", new XMLNodeIdentifier("CategoryParameterRef", "CategoryParameter"));
         }
     }
 }

@@ -1,7 +1,9 @@
-using System;
-
 namespace Connectivity.Library.Common.ContentCenter.Objects
 {
+    /// <summary>
+    /// Deltas of the FamilyResources aspect (one packet per language), kept in FamilyResDelta with
+    /// one CCDelta per language packet. Resources are matched by their resid.
+    /// </summary>
     public class FamResourceDeltaGen : AspectDeltaGenerator
     {
         public FamResourceDeltaGen(ContentPackage.PackageObjectType original, ContentPackage.PackageObjectType changed)
@@ -11,6 +13,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
         public override void ProvideAmbiguousNodeIDs(XMLDeltaGenerator toGenerator)
         {
+            toGenerator.AddNodeIdentifier("Resource", new XMLNodeIdentifier("resid"));
         }
     }
 }

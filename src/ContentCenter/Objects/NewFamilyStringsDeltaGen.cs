@@ -1,7 +1,10 @@
-using System;
-
 namespace Connectivity.Library.Common.ContentCenter.Objects
 {
+    /// <summary>
+    /// Deltas of the FamilyStrings aspect (one packet per language), kept in FamilyStringsDelta. A
+    /// ParamTemplateValue is matched by its CategoryParameter or TemplateParameterId, a Term by its
+    /// TermTemplateId.
+    /// </summary>
     public class NewFamilyStringsDeltaGen : AspectDeltaGenerator
     {
         public NewFamilyStringsDeltaGen(ContentPackage.PackageObjectType original, ContentPackage.PackageObjectType changed)
@@ -11,6 +14,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
         public override void ProvideAmbiguousNodeIDs(XMLDeltaGenerator toGenerator)
         {
+            toGenerator.AddNodeIdentifier("ParamTemplateValue", new XMLNodeFamStringsIdentifier());
+            toGenerator.AddNodeIdentifier("Term", new XMLNodeIdentifier("TermTemplateId"));
         }
     }
 }

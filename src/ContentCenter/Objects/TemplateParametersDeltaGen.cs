@@ -1,7 +1,9 @@
-using System;
-
 namespace Connectivity.Library.Common.ContentCenter.Objects
 {
+    /// <summary>
+    /// Deltas of the TemplateParameters aspect (one packet per template), kept in TemplateParamDelta.
+    /// Parameters are matched by their TemplateParameterId.
+    /// </summary>
     public class TemplateParametersDeltaGen : AspectDeltaGenerator
     {
         public TemplateParametersDeltaGen(ContentPackage.PackageObjectType original, ContentPackage.PackageObjectType changed)
@@ -11,6 +13,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
         public override void ProvideAmbiguousNodeIDs(XMLDeltaGenerator toGenerator)
         {
+            toGenerator.AddNodeIdentifier("Parameter", new XMLNodeIdentifier("TemplateParameterId"));
         }
     }
 }
