@@ -8,32 +8,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
     /// handle. Kept in NewFamilyParametersDelta. A Parameter is matched by the CategoryParameter of its
     /// CategoryParameterRef.
     /// </summary>
-    public class NewFamilyParametersDeltaGen : AspectDeltaGenerator
+    public class NewFamilyParametersDeltaGen : NewFamilyXMLDeltaGen
     {
         public NewFamilyParametersDeltaGen(ContentPackage.PackageObjectType original, ContentPackage.PackageObjectType changed, XmlDocument originalDoc, XmlDocument changedDoc)
-            : base("NewFamilyXML", "NewFamilyParametersDelta", original, changed)
+            : base("NewFamilyParametersDelta", null, original, changed, originalDoc, changedDoc)
         {
-            m_OriginalDoc = originalDoc;
-            m_ChangedDoc = changedDoc;
-        }
-
-        public override string GetSrcDataXMLString(ContentPackage.PackagePacket packet)
-        {
-            return m_OriginalDoc.DocumentElement.OuterXml;
-        }
-
-        public override string GetDestDataXMLString(ContentPackage.PackagePacket packet)
-        {
-            return m_ChangedDoc.DocumentElement.OuterXml;
-        }
-
-        /// <summary>
-        /// Puts the changed document element into the NewFamilyXML document and stores the document in the packet.
-        /// </summary>
-        public override void SetDestDataXML(ContentPackage.PackagePacket packet, XmlDocument doc)
-        {
-            m_ChangedDoc.ReplaceChild(m_ChangedDoc.ImportNode(doc.DocumentElement, true), m_ChangedDoc.DocumentElement);
-            packet.Data.SetDataXML(m_ChangedDoc);
         }
 
         public override void ProvideAmbiguousNodeIDs(XMLDeltaGenerator toGenerator)
@@ -42,8 +21,5 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             toGenerator.AddNodeIdentifier(ColumnToTemplateDeltaGenerator.PartName, new XMLNodeSkipper());
             toGenerator.AddNodeIdentifier("Parameter", new XMLNodeIdentifier("CategoryParameterRef", "CategoryParameter"));
         }
-
-        private XmlDocument m_OriginalDoc;
-        private XmlDocument m_ChangedDoc;
     }
 }
