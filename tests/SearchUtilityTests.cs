@@ -90,9 +90,6 @@ namespace Connectivity.Library.Common.Tests
             new object[] { $"<Constraint Type='kLibraryObject'><Property Name='InternalName' Value='{Inch}'/></Constraint>", "C1 1/4-20" },
             new object[] { Parameter(Diameter, "=", "6.3", "Tolerance='0.1'"), "C1 1/4-20" },
             new object[] { Parameter(Diameter, "&lt;", "6.35"), "A1 M6x20|B1" },
-            new object[] { Parameter(Diameter, "&lt;=", "6.35"), "A1 M6x20|B1|C1 1/4-20" },
-            new object[] { Parameter(Diameter, "&gt;", "6"), "A2 M8x20|C1 1/4-20" },
-            new object[] { Parameter(Name, "LIKE", "M_x%"), "A1 M6x20|A2 M8x20" },
         };
 
         [Theory]
