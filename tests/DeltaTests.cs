@@ -99,8 +99,16 @@ namespace Connectivity.Library.Common.Tests
                 + Ptv("0c0a119c-1e12-4c84-803f-101930972f5e", "", "") + "</C>";
             string changed = "<C>" + Ptv(DisplayName, "", "<Term>Screw</Term>") + Ptv(Description, " Locked=\"yes\"", "")
                 + Ptv("cd6c7a72-a28a-4e50-99a9-2c7f4e13e5ad", "", "<Term>ACME</Term>") + "</C>";
+            RoundTrip(original, changed, "ParamTemplateValue", new XMLNodeParamTemplateValueIdentifier());
+            // an element that loses all its children
+            RoundTrip("<R><Row RowId=\"r1\"><Size>M6</Size></Row><Row RowId=\"r2\"><Size>M8</Size><Len>30</Len></Row></R>",
+                "<R><Row RowId=\"r1\"></Row><Row RowId=\"r2\"><Size>M8</Size></Row></R>", "Row", new XMLNodeIdentifier("RowId"));
+        }
+
+        private static void RoundTrip(string original, string changed, string nodeName, XMLNodeIdentifier id)
+        {
             XMLDeltaGenerator generator = new XMLDeltaGenerator(original, changed);
-            generator.AddNodeIdentifier("ParamTemplateValue", new XMLNodeParamTemplateValueIdentifier());
+            generator.AddNodeIdentifier(nodeName, id);
             Assert.True(generator.GenerateDelta());
             XmlDocument delta = new XmlDocument();
             delta.AppendChild(delta.CreateElement("Delta"));

@@ -306,7 +306,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     else
                     {
                         CompareNodes(rec, origChildNode, childNode);
-                        if (childNode.HasChildNodes)
+                        if (childNode.HasChildNodes || origChildNode.HasChildNodes)
                         {
                             GenerateDeltaOneLevel(origChildNode, childNode, rec);
                         }
