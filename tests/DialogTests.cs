@@ -125,6 +125,20 @@ namespace Connectivity.Library.Common.Tests
         }
 
         [Fact]
+        public void EnterOnANewlyShownFamilyReplaceFormGivesSkipAll()
+        {
+            var form = new FamilyReplaceForm();
+            form.Show();
+            Application.DoEvents();
+            // the key goes to the focused control as the message loop hands it on
+            var enter = Message.Create(form.ActiveControl.Handle, 0x100 /* WM_KEYDOWN */, (System.IntPtr)Keys.Enter, System.IntPtr.Zero);
+            Assert.True(form.ActiveControl.PreProcessMessage(ref enter));
+            Application.DoEvents();
+            Assert.True(form.IsDisposed);
+            Assert.Equal(FamilyReplaceForm.Respond.SkipAll, form.GetResult());
+        }
+
+        [Fact]
         public void ProgressFormShowsFamilyStatusAndABarOnlyInRange()
         {
             var form = new CopyToProgressBarForm();
