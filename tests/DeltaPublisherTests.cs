@@ -54,7 +54,7 @@ namespace Connectivity.Library.Common.Tests
         }
 
         // A family package as the library builds one: one object with a "Family" type in the library schema.
-        static Package FamilyPackage(Guid revision)
+        internal static Package FamilyPackage(Guid revision)
         {
             var package = new Package();
             PackageObject obj = package.AddObject();
@@ -66,7 +66,7 @@ namespace Connectivity.Library.Common.Tests
             return package;
         }
 
-        static PackageObjectType FamilyType(Package package) => package.Objects[0].ObjectTypes[0];
+        internal static PackageObjectType FamilyType(Package package) => package.Objects[0].ObjectTypes[0];
 
         [Fact]
         public void DeltaTableMergesForwardAndBackwardBetweenTwoFamilyTables()

@@ -16,13 +16,8 @@ namespace Connectivity.Library.Common.Tests
         public void SaveToXmlThenLoadXmlGivesThePackageBack()
         {
             Guid rev = Guid.NewGuid();
-            var package = new Package();
-            PackageObject obj = package.AddObject();
-            obj.ObjectID = "fam-1";
-            PackageObjectType type = obj.AddObjectType();
-            type.TypeName = "Family";
-            type.TypeNamespace = Package.LIBRARY_SCHEMA_URI;
-            type.TypeRevision = rev;
+            Package package = DeltaPublisherTests.FamilyPackage(rev);
+            PackageObjectType type = DeltaPublisherTests.FamilyType(package);
             type.AddPacket("FamilyTable", NS).Data.SetXMLString("<T a=\"ä\"/>");
             PackagePacket template = type.AddPacket("Template", NS, "part.ipt");
             template.Data.SetDataUncompressedBytes(new byte[] { 0, 1, 255 });
