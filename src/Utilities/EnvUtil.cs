@@ -96,9 +96,9 @@ namespace Connectivity.Library.Common.Utilities
 		private static String GetInvAppDataPath(Boolean bAllUsers)
 		{
 			// Attaches to the running Inventor through the Running Object Table and reads its
-			// CurrentUserAppDataPath; this throws when Inventor isn't running.
+			// AllUsersAppDataPath or CurrentUserAppDataPath; this throws when Inventor isn't running.
 			InvApplication invApp = (InvApplication)Win32API.GetActiveObject("Inventor.Application");
-            string appPath = invApp.CurrentUserAppDataPath;
+            string appPath = bAllUsers ? invApp.AllUsersAppDataPath : invApp.CurrentUserAppDataPath;
 			// Releases the runtime callable wrapper, so no reference to Inventor is kept after the
 			// string has been read.
 			Marshal.ReleaseComObject(invApp);

@@ -260,6 +260,8 @@ namespace Connectivity.Library.Common.Utilities
 
 				String sLogFileName =
 					(String)appConfig["basefilename"];
+				if (!String.IsNullOrEmpty(sLogFileName))
+					sLogFileName = Path.Combine(sLogFilePath, sLogFileName);
 				String sEventLogSource = 
 					(string)appConfig["eventlogsource"];
 

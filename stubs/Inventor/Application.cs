@@ -22,6 +22,7 @@ namespace Inventor
         public HelpManager HelpManager { get; set; } = new HelpManager();
         public CommandManager CommandManager { get; set; } = new CommandManager();
         public FileLocations FileLocations { get; set; } = new FileLocations();
+        public string AllUsersAppDataPath { get; set; } = "";
         public string CurrentUserAppDataPath { get; set; } = "";
     }
 

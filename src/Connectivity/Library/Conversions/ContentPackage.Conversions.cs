@@ -2,6 +2,7 @@ using Connectivity.Library.Common.ContentCenter.Objects.ContentPackage;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 namespace Connectivity.Library.Conversions
@@ -93,7 +94,7 @@ namespace Connectivity.Library.Conversions
             //
             // We need to move all such FamilyString element(s) to packet FamilyStrings
             XmlNodeList famStringNodeList = xmlRoot.SelectNodes(netFAMILY_STRINGS);
-            foreach (XmlNode famString in famStringNodeList)
+            foreach (XmlNode famString in famStringNodeList.Cast<XmlNode>().ToList())
             {
                 XmlDocument tmpXml = new XmlDocument();
                 tmpXml.AppendChild(tmpXml.ImportNode(famString, true));
