@@ -364,12 +364,14 @@ namespace Connectivity.Library.Common.AlfDB
 		{
 			RegistryKey regkey = Registry.CurrentUser.OpenSubKey( INVREG_KEY );
 			string strVersion = (string)regkey.GetValue( INVREG_REGVER );
+			regkey.Close();
 			string localKey = INVREG_KEYBASE +"\\" + strVersion + "\\" + ALF_CONTENT + @"\Servers\local";
 
 			regkey = Registry.CurrentUser.OpenSubKey( localKey );
 			if(regkey != null)
 			{
 				m_strDir = (string)regkey.GetValue("Database");
+				regkey.Close();
 			}
 		}
 	

@@ -49,6 +49,7 @@ namespace Connectivity.Library.Common.Performance
 						if (obj != null)
 							g_sLogPath = (String)obj;
 					}
+					regKeyLM.Close();
 				}
 				// Set even when the key is missing, so the registry is read only once per process
 				// and later changes to it are ignored.

@@ -40,14 +40,14 @@ namespace Autodesk.InventorBuilder
         public const string CopyRightFrom2015 = "Copyright © 2015-2026 Example Software, Inc.";
         public const string CopyRightFrom2016 = "Copyright © 2016-2026 Example Software, Inc.";
         public const string CopyRightFrom2017 = "Copyright © 2017-2026 Example Software, Inc.";
-        public const string CopyRightFrom2018 = "Copyright © 2026 Example Software, Inc.";
-        public const string CopyRightFrom2019 = "Copyright © 2026 Example Software, Inc.";
-        public const string CopyRightFrom2020 = "Copyright © 2026 Example Software, Inc.";
-        public const string CopyRightFrom2021 = "Copyright © 2026 Example Software, Inc.";
-        public const string CopyRightFrom2022 = "Copyright © 2026 Example Software, Inc.";
-        public const string CopyRightFrom2023 = "Copyright © 2026 Example Software, Inc.";
-        public const string CopyRightFrom2024 = "Copyright © 2026 Example Software, Inc.";
-        public const string CopyRightFrom2025 = "Copyright © 2026 Example Software, Inc.";
+        public const string CopyRightFrom2018 = "Copyright © 2018-2026 Example Software, Inc.";
+        public const string CopyRightFrom2019 = "Copyright © 2019-2026 Example Software, Inc.";
+        public const string CopyRightFrom2020 = "Copyright © 2020-2026 Example Software, Inc.";
+        public const string CopyRightFrom2021 = "Copyright © 2021-2026 Example Software, Inc.";
+        public const string CopyRightFrom2022 = "Copyright © 2022-2026 Example Software, Inc.";
+        public const string CopyRightFrom2023 = "Copyright © 2023-2026 Example Software, Inc.";
+        public const string CopyRightFrom2024 = "Copyright © 2024-2026 Example Software, Inc.";
+        public const string CopyRightFrom2025 = "Copyright © 2025-2026 Example Software, Inc.";
         public const string CopyRightFrom2026 = "Copyright © 2026 Example Software, Inc.";
     }
 }

@@ -22,7 +22,7 @@ namespace Connectivity.Library.Conversions
             }
             catch (Exception )
             {
-                return string.Empty;
+                throw;
             }
         }
 
@@ -40,7 +40,7 @@ namespace Connectivity.Library.Conversions
             }
             catch (Exception)
             {
-                return string.Empty;
+                throw;
             }
         }
 
