@@ -71,6 +71,9 @@ namespace Connectivity.Library.Common.Tests
             Assert.False(LibraryUtils.IsLibraryMigrated(ContentServiceMethods.GetLibraryInfo(sc, "Old")));
             Assert.True(LibraryUtils.SetLib2CurrentVersion(sc, "Old", ContentServiceMethods.GetLibraryInfo(sc, "Old")));
             Assert.False(LibraryUtils.IsLibraryMigrated(ContentServiceMethods.GetLibraryInfo(sc, "Old"))); // its families need update
+            var upToDateInfo = ContentServiceMethods.GetLibraryInfo(sc, "UpToDate");
+            SignInUtil.SetSecurityContext(0, null, "", null, null, null, SecurityContext.AccessOptionEnum.AccessOption_Desktop, true);
+            Assert.True(LibraryUtils.IsLibraryMigrated(upToDateInfo)); // not connected: no server to ask
 
             Package package = FamilyPackage(Guid.NewGuid());
             Assert.Equal(-1, LibraryUtils.GetFamilyDataVersion(package));

@@ -768,7 +768,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             SignInUtil signInUtil = new SignInUtil();
             SecurityContext secCtxt = signInUtil.GetAnonymousSecurityContext();
 
-            if ((secCtxt.AccessOption == SecurityContext.AccessOptionEnum.AccessOption_Desktop) &&
+            if (secCtxt != null && (secCtxt.AccessOption == SecurityContext.AccessOptionEnum.AccessOption_Desktop) &&
                 (3 == ContentServiceMethods.NeedsUpdate(secCtxt, libraryInfo.LibraryName)))
             {
                 return false;
