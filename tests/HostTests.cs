@@ -177,6 +177,7 @@ namespace Connectivity.Library.Common.Tests
             Assert.True(m_util.GetFamMemIDsFromDoc(Part("Hex Bolt", "3#famA#row1", null, ""), ref fam, ref mem));
             Assert.Equal(("famA", "3#famA#row1"), (fam, mem));
             Assert.False(m_util.GetFamMemIDsFromDoc(Part("Hex Bolt (R8)", "cat9@mem4", "Hex Bolt", ""), ref fam, ref mem));
+            Assert.False(m_util.GetFamMemIDsFromDoc(Part("Hex Bolt (R8)", "cat9@mem3", null, ""), ref fam, ref mem)); // no family name to read
             Assert.False(m_util.GetFamMemIDsFromDoc(null, ref fam, ref mem));
         }
 

@@ -292,6 +292,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 			catch(System.Exception)
 			{
+				return false;
 			}
 
 			return true;
