@@ -113,5 +113,20 @@ namespace Connectivity.Library.Common.Tests
             Assert.False(type.GetPackets("Res", NS, out ArrayList none));
             Assert.Null(none);
         }
+
+        [Fact]
+        public void LibParametersByNameFollowTheIndexerRemoveAtAndClear()
+        {
+            var parameters = new ContentCenter.Objects.LibParameters();
+            parameters.Add(new ContentCenter.Objects.LibParameter("Length", "10"));
+            parameters.Add(new ContentCenter.Objects.LibParameter("Width", "5"));
+            parameters[0] = new ContentCenter.Objects.LibParameter("Height", "3");
+            Assert.Null(parameters["Length"]);
+            Assert.Equal("3", parameters["Height"].ParamValue);
+            parameters.RemoveAt(1);
+            Assert.Null(parameters["Width"]);
+            parameters.Clear();
+            Assert.Null(parameters["Height"]);
+        }
     }
 }

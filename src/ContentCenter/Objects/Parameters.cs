@@ -103,12 +103,20 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
         {
             if (value.GetType() != System.Type.GetType("Connectivity.Library.Common.ContentCenter.Objects.LibParameter"))
                 throw new ArgumentException("value must be of type LibParameter.", "value");
+            m_dictionary.Remove(((LibParameter)value).ParamName);
         }
 
         protected override void OnSet(int index, object oldValue, object newValue)
         {
             if (newValue.GetType() != System.Type.GetType("Connectivity.Library.Common.ContentCenter.Objects.LibParameter"))
                 throw new ArgumentException("newValue must be of type LibParameter.", "newValue");
+            m_dictionary.Remove(((LibParameter)oldValue).ParamName);
+            m_dictionary[((LibParameter)newValue).ParamName] = newValue;
+        }
+
+        protected override void OnClear()
+        {
+            m_dictionary.Clear();
         }
 
         protected override void OnValidate(object value)
