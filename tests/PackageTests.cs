@@ -76,7 +76,8 @@ namespace Connectivity.Library.Common.Tests
             try
             {
                 File.WriteAllBytes(file, new byte[] { 1, 2, 3, 4 });
-                bytes.SetDataFromFile(file);
+                using (File.OpenRead(file)) // another reader lets the file be read only
+                    bytes.SetDataFromFile(file);
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, bytes.GetDataUncompressedBytes());
                 Assert.Equal(4, bytes.UncompressedSize);
             }

@@ -240,7 +240,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
         /// </summary>
         public void SetDataFromFile(string sFilename)
         {
-            System.IO.FileStream FS = new System.IO.FileStream(sFilename, System.IO.FileMode.Open);
+            System.IO.FileStream FS = new System.IO.FileStream(sFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             byte[] byData = new Byte[FS.Length];
             FS.Read(byData, 0, byData.Length);
             this.SetDataUncompressedBytes(byData);
