@@ -132,6 +132,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             {
                 RegistryKey opKey = Registry.CurrentUser.OpenSubKey(m_InventorCurrentVersionString);
                 string RegVersion = opKey.GetValue(m_InventorRegistryVersionString).ToString();
+                opKey.Close();
                 string sKey = m_InventorString + @"\" + RegVersion + @"\" + m_VaultString;
 
                 returnKey = Registry.CurrentUser.OpenSubKey(sKey, true);
@@ -152,6 +153,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             {
                 RegistryKey opKey = Registry.CurrentUser.OpenSubKey(m_InventorCurrentVersionString);
                 string RegVersion = opKey.GetValue(m_InventorRegistryVersionString).ToString();
+                opKey.Close();
                 string sKey = m_InventorString + @"\" + RegVersion + @"\" + m_ContentString;
 
                 returnKey = Registry.CurrentUser.OpenSubKey(sKey, true);
@@ -172,6 +174,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             {
                 RegistryKey opKey = Registry.CurrentUser.OpenSubKey(m_InventorCurrentVersionString);
                 string RegVersion = opKey.GetValue(m_InventorRegistryVersionString).ToString();
+                opKey.Close();
                 string sKey = m_InventorString + @"\" + RegVersion + @"\" + m_ContentString;
 
                 returnKey = Registry.CurrentUser.OpenSubKey(sKey, bWrite);
@@ -194,7 +197,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
             try
             {
-                returnKey = GetContentKeyHKCU().OpenSubKey(m_LibClientString, true);
+                using (RegistryKey contentKey = GetContentKeyHKCU())
+                    returnKey = contentKey.OpenSubKey(m_LibClientString, true);
             }
             catch (System.Exception e)
             {
@@ -212,7 +216,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 if (regKey == null)
                 {
                     // key has not been previously created.
-                    regKey = GetContentKeyHKCU().CreateSubKey(m_LibClientString);
+                    using (RegistryKey contentKey = GetContentKeyHKCU())
+                        regKey = contentKey.CreateSubKey(m_LibClientString);
                 }
                 if (regKey != null)
                 {
@@ -220,6 +225,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     regKey.SetValue(@"Height", (int)height);
                     regKey.SetValue(@"XPos", (int)xpos);
                     regKey.SetValue(@"YPos", (int)ypos);
+                    regKey.Close();
                 }
             }
             catch (System.Exception e)
@@ -240,6 +246,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     height = (int)regKey.GetValue("Height");
                     xpos = (int)regKey.GetValue("XPos");
                     ypos = (int)regKey.GetValue("YPos");
+                    regKey.Close();
                 }
             }
             catch (System.Exception e)
