@@ -620,11 +620,13 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				new CCServerProxies.Performance.Log("SearchUtility::Search", "");
 			if ( !mIsInitialized || secCtxt == null )
 			{
+				log1.Dispose();
 				return false;
 			}
 
 			if ( mLibraryIds.Count == 0 )
 			{
+				log1.Dispose();
 				throw new COMException ("No libraries available", unchecked((int)0x80004005));
 			}
 
