@@ -41,7 +41,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
         /// </summary>
         public object Clone()
         {
-            return new PackagePacket(m_data.Clone() as PackagePacketData) { m_aspect = m_aspect, m_index = m_index, m_namespace = m_namespace };
+            return new PackagePacket(m_data?.Clone() as PackagePacketData) { m_aspect = m_aspect, m_index = m_index, m_namespace = m_namespace };
         }
 
         [System.Xml.Serialization.XmlElement(ELEMENT_DATA)]
