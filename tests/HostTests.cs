@@ -243,7 +243,7 @@ namespace Connectivity.Library.Common.Tests
             Assert.True(m_util.QueryForFamily(App, "cat9", ref fam));
             Assert.Equal("F-A", fam);
             fam = "Hex Bolt";
-            Assert.True(m_util.QueryForFamily(App, "cat8", ref fam));
+            Assert.False(m_util.QueryForFamily(App, "cat8", ref fam));
             Assert.Equal("", fam);
         }
 

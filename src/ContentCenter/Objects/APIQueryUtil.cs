@@ -386,7 +386,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 			}
 
-			return true;
+			return familyID.Length > 0;
 		}
 
 
