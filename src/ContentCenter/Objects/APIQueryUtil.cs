@@ -216,10 +216,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				strPath = strPath.Remove(strPath.Length-1,1);
             
 			string strFile = strPath;
-			if (strPCat !=null )
+			if (strPCat.Length > 0)
 				strFile += "\\" + strPCat;
 
-			if (strSCat != null)
+			if (strSCat.Length > 0)
 				strFile += "\\" + LegalizeFileName(strSCat);
 
 			strFile += "\\" + LegalizeFileName(strStr);
