@@ -765,7 +765,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
 		private string DecodeXML(string strValue)
 		{
-			return strValue.Replace("#lt;", "<").Replace("#gt;", ">").Replace("#quot;", "\"").Replace("#quot;", "\"");
+			return strValue.Replace("#lt;", "<").Replace("#gt;", ">").Replace("#quot;", "\"").Replace("#apos;", "'");
 		}
 
 		public void GetLibraryAndLegacyIDFromMoniker(string strMoniker, ref string libraryID , 
