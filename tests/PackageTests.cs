@@ -76,7 +76,8 @@ namespace Connectivity.Library.Common.Tests
             try
             {
                 File.WriteAllBytes(file, new byte[] { 1, 2, 3, 4 });
-                bytes.SetDataFromFile(file);
+                using (File.OpenRead(file)) // another reader lets the file be read only
+                    bytes.SetDataFromFile(file);
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, bytes.GetDataUncompressedBytes());
                 Assert.Equal(4, bytes.UncompressedSize);
             }
@@ -112,6 +113,21 @@ namespace Connectivity.Library.Common.Tests
             Assert.Equal(new[] { otherAspect, otherNs }, type.Packets);
             Assert.False(type.GetPackets("Res", NS, out ArrayList none));
             Assert.Null(none);
+        }
+
+        [Fact]
+        public void LibParametersByNameFollowTheIndexerRemoveAtAndClear()
+        {
+            var parameters = new ContentCenter.Objects.LibParameters();
+            parameters.Add(new ContentCenter.Objects.LibParameter("Length", "10"));
+            parameters.Add(new ContentCenter.Objects.LibParameter("Width", "5"));
+            parameters[0] = new ContentCenter.Objects.LibParameter("Height", "3");
+            Assert.Null(parameters["Length"]);
+            Assert.Equal("3", parameters["Height"].ParamValue);
+            parameters.RemoveAt(1);
+            Assert.Null(parameters["Width"]);
+            parameters.Clear();
+            Assert.Null(parameters["Height"]);
         }
     }
 }

@@ -216,10 +216,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				strPath = strPath.Remove(strPath.Length-1,1);
             
 			string strFile = strPath;
-			if (strPCat !=null )
+			if (strPCat.Length > 0)
 				strFile += "\\" + strPCat;
 
-			if (strSCat != null)
+			if (strSCat.Length > 0)
 				strFile += "\\" + LegalizeFileName(strSCat);
 
 			strFile += "\\" + LegalizeFileName(strStr);
@@ -292,6 +292,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 			catch(System.Exception)
 			{
+				return false;
 			}
 
 			return true;
@@ -385,7 +386,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 			}
 
-			return true;
+			return familyID.Length > 0;
 		}
 
 
@@ -764,7 +765,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
 		private string DecodeXML(string strValue)
 		{
-			return strValue.Replace("#lt;", "<").Replace("#gt;", ">").Replace("#quot;", "\"").Replace("#quot;", "\"");
+			return strValue.Replace("#lt;", "<").Replace("#gt;", ">").Replace("#quot;", "\"").Replace("#apos;", "'");
 		}
 
 		public void GetLibraryAndLegacyIDFromMoniker(string strMoniker, ref string libraryID , 
