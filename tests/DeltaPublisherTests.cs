@@ -100,12 +100,12 @@ namespace Connectivity.Library.Common.Tests
         }
 
         [Fact]
-        public void ResortDataRowsKeepsTheRowsInUseInTheirListedOrder()
+        public void ResortDataRowsPutsTheRowsInUseFirstInTheirListedOrder()
         {
-            XmlDocument xml = Xml(Family("A", "RID A", "r1 1", "r2 2", "r3 3"));
+            XmlDocument xml = Xml(Family("A", "RID A", "r1 1", "r2 2", "r3 3", "r4 4"));
             var rows = new List<string> { "r3", "r9", "r1" };
             DeltaPublisher.ResortDataRows(ref xml, ref rows);
-            Assert.EndsWith("|r3,3 r1,1", Dump(xml));
+            Assert.EndsWith("|r3,3 r1,1 r2,2 r4,4", Dump(xml));
         }
 
         [Fact]

@@ -897,7 +897,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		/// Now sort the Rows of target Family Table according to inUsingRows list.
 		/// 
 		/// This method will physically move DataRows of target family table in order to meet
-		/// the requirement.
+		/// the requirement; the rows not in the list follow in their old order.
 		/// </summary>
 		/// <param name="familyTableXml">target family table</param>
 		/// <param name="inUsingRows">rows in use</param>
@@ -929,6 +929,13 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 					}
 					
 					table.Rows.Add(dr);
+				}
+			}
+			foreach(DataRow dr_old in newTable.Rows)
+			{
+				if(!inUsingRows.Contains(dr_old["RID"].ToString()))
+				{
+					table.ImportRow(dr_old);
 				}
 			}
 
