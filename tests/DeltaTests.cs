@@ -103,6 +103,13 @@ namespace Connectivity.Library.Common.Tests
             // an element that loses all its children
             RoundTrip("<R><Row RowId=\"r1\"><Size>M6</Size></Row><Row RowId=\"r2\"><Size>M8</Size><Len>30</Len></Row></R>",
                 "<R><Row RowId=\"r1\"></Row><Row RowId=\"r2\"><Size>M8</Size></Row></R>", "Row", new XMLNodeIdentifier("RowId"));
+            // family strings nodes told apart by an attribute of a sub node
+            XmlDocument byTerm = new XmlDocument();
+            byTerm.LoadXml("<NodeID SubNodeName=\"Term\" AttrName=\"TermTemplateId\" />");
+            XMLNodeFamStringsIdentifier famStrings = new XMLNodeFamStringsIdentifier();
+            famStrings.Load(byTerm.DocumentElement);
+            RoundTrip("<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">b</Term></P></S>",
+                "<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">c</Term></P></S>", "P", famStrings);
         }
 
         private static void RoundTrip(string original, string changed, string nodeName, XMLNodeIdentifier id)

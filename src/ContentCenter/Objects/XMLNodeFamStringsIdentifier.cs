@@ -21,6 +21,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		public override XMLNodeIdentifier Clone()
 		{
 			XMLNodeFamStringsIdentifier newObj = new XMLNodeFamStringsIdentifier();
+			newObj.m_SubNodeName = m_SubNodeName;
+			newObj.m_AttributeName = m_AttributeName;
+			newObj.m_AttributeName2 = m_AttributeName2;
+			newObj.m_OptAttrName = m_OptAttrName;
 			return (newObj);
 		}
 		public override string ElementID(XmlNode elem)
@@ -42,6 +46,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				{
 					idStr = XMLNodeIdentifier.AttributeValue(elem, m_AttributeName2);
 				}
+			}
+			else if(len > 0)
+			{//there is a sub node....get the valu from the elemen't sub nodes...
+				idStr = base.ElementID(elem);
 			}
 			return(idStr);
 		}
