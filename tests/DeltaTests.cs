@@ -112,7 +112,19 @@ namespace Connectivity.Library.Common.Tests
                 "<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">c</Term></P></S>", "P", famStrings);
         }
 
-        private static void RoundTrip(string original, string changed, string nodeName, XMLNodeIdentifier id)
+        [Fact]
+        public void XmlDeltaGeneratorPassesOverNodesItCannotMatch()
+        {
+            // family resources kept: the deltas below an element the target lacks are passed over
+            ErrorCollection errors = new ErrorCollection();
+            XMLDeltaGenerator applier = new XMLDeltaGenerator("<R />", errors);
+            applier.KeepFamilyResources = true;
+            applier.Load(SavedDelta("<R><A><B>1</B></A></R>", "<R><A><B>2</B></A></R>", "A", null));
+            applier.ApplyDeltas();
+            Assert.Equal("<R />", applier.ChangedXml.OuterXml);
+        }
+
+        private static XmlElement SavedDelta(string original, string changed, string nodeName, XMLNodeIdentifier id)
         {
             XMLDeltaGenerator generator = new XMLDeltaGenerator(original, changed);
             generator.AddNodeIdentifier(nodeName, id);
@@ -120,11 +132,15 @@ namespace Connectivity.Library.Common.Tests
             XmlDocument delta = new XmlDocument();
             delta.AppendChild(delta.CreateElement("Delta"));
             generator.Save(delta.DocumentElement);
+            return delta.DocumentElement;
+        }
 
+        private static void RoundTrip(string original, string changed, string nodeName, XMLNodeIdentifier id)
+        {
             // the node ids come back from the saved delta
             ErrorCollection errors = new ErrorCollection();
             XMLDeltaGenerator applier = new XMLDeltaGenerator(original, errors);
-            applier.Load(delta.DocumentElement);
+            applier.Load(SavedDelta(original, changed, nodeName, id));
             applier.ApplyDeltas();
             Assert.Equal(0, errors.ErrorCount);
             Assert.Equal(changed, applier.ChangedXml.OuterXml);

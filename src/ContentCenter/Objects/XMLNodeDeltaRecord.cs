@@ -295,7 +295,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 }
                 root = dest;
             }
-            if (m_Children != null)
+            if (m_Children != null && root != null)
             {
                 Hashtable idMapCopy = m_Generator.NodeIDMapCopy();
                 foreach (XMLNodeDeltaRecord rec in m_Children)
