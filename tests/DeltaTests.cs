@@ -104,17 +104,20 @@ namespace Connectivity.Library.Common.Tests
             RoundTrip("<R><Row RowId=\"r1\"><Size>M6</Size></Row><Row RowId=\"r2\"><Size>M8</Size><Len>30</Len></Row></R>",
                 "<R><Row RowId=\"r1\"></Row><Row RowId=\"r2\"><Size>M8</Size></Row></R>", "Row", new XMLNodeIdentifier("RowId"));
             // family strings nodes told apart by an attribute of a sub node
-            XmlDocument byTerm = new XmlDocument();
-            byTerm.LoadXml("<NodeID SubNodeName=\"Term\" AttrName=\"TermTemplateId\" />");
-            XMLNodeFamStringsIdentifier famStrings = new XMLNodeFamStringsIdentifier();
-            famStrings.Load(byTerm.DocumentElement);
             RoundTrip("<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">b</Term></P></S>",
-                "<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">c</Term></P></S>", "P", famStrings);
+                "<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">c</Term></P></S>", "P", FamStrings("Term", "TermTemplateId"));
         }
 
         [Fact]
         public void XmlDeltaGeneratorPassesOverNodesItCannotMatch()
         {
+            // a deleted element that lacks its identifier's sub node is saved as deleted all the same
+            foreach (XMLNodeIdentifier id in new[] { new XMLNodeIdentifier("Ref", "Id"), FamStrings("Ref", "Id") })
+            {
+                XmlElement deleted = SavedDelta("<P><Parameter><Value>1</Value></Parameter></P>", "<P />", "Parameter", id);
+                Assert.Equal("10", ((XmlElement)deleted.SelectSingleNode("Parameter")).GetAttribute("CCDeltaStatus"));
+            }
+
             // family resources kept: the deltas below an element the target lacks are passed over
             ErrorCollection errors = new ErrorCollection();
             XMLDeltaGenerator applier = new XMLDeltaGenerator("<R />", errors);
@@ -122,6 +125,15 @@ namespace Connectivity.Library.Common.Tests
             applier.Load(SavedDelta("<R><A><B>1</B></A></R>", "<R><A><B>2</B></A></R>", "A", null));
             applier.ApplyDeltas();
             Assert.Equal("<R />", applier.ChangedXml.OuterXml);
+        }
+
+        private static XMLNodeFamStringsIdentifier FamStrings(string subNode, string attribute)
+        {
+            XmlDocument nodeId = new XmlDocument();
+            nodeId.LoadXml("<NodeID SubNodeName=\"" + subNode + "\" AttrName=\"" + attribute + "\" />");
+            XMLNodeFamStringsIdentifier id = new XMLNodeFamStringsIdentifier();
+            id.Load(nodeId.DocumentElement);
+            return id;
         }
 
         private static XmlElement SavedDelta(string original, string changed, string nodeName, XMLNodeIdentifier id)

@@ -112,6 +112,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				//<Value><![CDATA[1.260000f ]]></Value>	
 				//</Term></ParamTemplateValue>_x000D_
 				fromSubNode = fromNode.SelectSingleNode(m_SubNodeName);
+				if(fromSubNode == null)
+				{ return; }
 				newElement = toNode.OwnerDocument.CreateElement(m_SubNodeName);
 				toNode.AppendChild(newElement);
 				if(curLen == 0)

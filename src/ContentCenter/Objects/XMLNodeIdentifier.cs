@@ -223,6 +223,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             }
             //there is a sub node....get the valu from the elemen't sub nodes...
             fromSubNode = fromNode.SelectSingleNode(m_SubNodeName);
+            if (fromSubNode == null)
+            { return; }
             newElement = toNode.OwnerDocument.CreateElement(m_SubNodeName);
             toNode.AppendChild(newElement);
             if (curLen == 0)
