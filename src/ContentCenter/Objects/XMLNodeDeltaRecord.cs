@@ -152,6 +152,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
