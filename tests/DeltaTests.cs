@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml;
 using Connectivity.Library.Common.ContentCenter.Objects;
@@ -125,6 +126,20 @@ namespace Connectivity.Library.Common.Tests
             applier.Load(SavedDelta("<R><A><B>1</B></A></R>", "<R><A><B>2</B></A></R>", "A", null));
             applier.ApplyDeltas();
             Assert.Equal("<R />", applier.ChangedXml.OuterXml);
+        }
+
+        [Fact]
+        public void DeltaTesterFindsChildNodesOnlyTheSecondDocumentHas()
+        {
+            // on a difference RunBaseTest shows a message box, so the comparison is called itself
+            MethodInfo equal = typeof(DeltaTester).GetMethod("EqualXmlDocs", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (string second in new[] { "<R><A /><B /></R>", "<R><A><B /></A></R>" })
+            {
+                XmlDocument first = new XmlDocument(), other = new XmlDocument();
+                first.LoadXml("<R><A /></R>");
+                other.LoadXml(second);
+                Assert.False((bool)equal.Invoke(new DeltaTester(), new object[] { first, other }));
+            }
         }
 
         private static XMLNodeFamStringsIdentifier FamStrings(string subNode, string attribute)

@@ -156,12 +156,13 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 XmlNode childNode1 = iter1.Current as XmlNode;
                 if (iter2 == null)
                     return false;
-                iter2.MoveNext();
+                if (!iter2.MoveNext())
+                    return false;
 
                 XmlNode childNode2 = iter2.Current as XmlNode;
                 equal = equal && EqualXmlNodes(childNode1, childNode2);                    
             }
-            return equal;
+            return equal && !iter2.MoveNext();
         }
 
         private bool EqualAttributes(XmlAttributeCollection attr1, XmlAttributeCollection attr2)
