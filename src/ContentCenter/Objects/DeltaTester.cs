@@ -19,6 +19,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
         public bool Test(string sTestName , AspectDeltaGenerator testGen)
         {
+            System.IO.StreamWriter sw = null;
             try
             {                
                 string tag = testGen.GetDeltaAspectName();
@@ -36,7 +37,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     string filename = REGRESSION_PATH + sTestName + it.ToString() + "_"  + tag + ".xml" ;                                        
                     // delete file if it already exists
                     System.IO.File.Delete(filename);
-                    System.IO.StreamWriter sw = new System.IO.StreamWriter(filename, true);                   
+                    sw = new System.IO.StreamWriter(filename, true);                   
                     if (sw != null)
                     {                                                            
                         XmlDocument xml = new XmlDocument();
@@ -101,6 +102,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             }
             catch (Exception e)
             {                
+                if (sw != null)
+                    sw.Close();
                 Trace.WriteLine(e.ToString());
                 return false;                
             }
