@@ -102,8 +102,10 @@ namespace Connectivity.Library.Common.Tests
                 + Ptv("cd6c7a72-a28a-4e50-99a9-2c7f4e13e5ad", "", "<Term>ACME</Term>") + "</C>";
             RoundTrip(original, changed, "ParamTemplateValue", new XMLNodeParamTemplateValueIdentifier());
             // an element that loses all its children
+            XMLNodeIdentifier byRowId = new XMLNodeIdentifier("RowId");
             RoundTrip("<R><Row RowId=\"r1\"><Size>M6</Size></Row><Row RowId=\"r2\"><Size>M8</Size><Len>30</Len></Row></R>",
-                "<R><Row RowId=\"r1\"></Row><Row RowId=\"r2\"><Size>M8</Size></Row></R>", "Row", new XMLNodeIdentifier("RowId"));
+                "<R><Row RowId=\"r1\"></Row><Row RowId=\"r2\"><Size>M8</Size></Row></R>", "Row", byRowId);
+            byRowId.ClearMap(); // the generators work on clones of it, so it has built no map to clear
             // family strings nodes told apart by an attribute of a sub node
             RoundTrip("<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">b</Term></P></S>",
                 "<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">c</Term></P></S>", "P", FamStrings("Term", "TermTemplateId"));

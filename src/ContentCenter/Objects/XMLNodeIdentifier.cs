@@ -292,7 +292,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
         /// </summary>
         public void ClearMap()
         {
-            m_Id2NodeMap.Clear();
+            if (m_Id2NodeMap != null)
+                m_Id2NodeMap.Clear();
         }
         #region Save/Load
         /// <summary>
