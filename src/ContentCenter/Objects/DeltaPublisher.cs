@@ -767,7 +767,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						}
 						catch (Exception)
 						{
-							
+							throw;
 						}
 						break;	
 					case "modified":
@@ -796,6 +796,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						}
 						catch (Exception)
 						{
+							throw;
 						}
 						break;
 					case "deleted":
@@ -821,7 +822,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 							}
 							catch (Exception)
 							{
-
+								throw;
 							}
 						}
 						break;
