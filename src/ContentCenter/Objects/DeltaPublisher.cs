@@ -1367,7 +1367,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				{
 					if (c.ExtendedProperties.ContainsKey("classType") && 
 						c.ExtendedProperties["classType"].ToString() == "1" &&
-						c.ExtendedProperties.ContainsKey("formula"))
+						c.ExtendedProperties.ContainsKey("formula") &&
+						c.ExtendedProperties["formula"].ToString() != "")
 					{
 						string formula_s = c.ExtendedProperties["formula"].ToString();
 						formula_s = formula_s.Substring(1, formula_s.Length - 2);
