@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.XPath;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Data;
 using System.Security.Cryptography;
 using System.Collections;
@@ -1536,11 +1537,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						{
 							string formula_s = c.ExtendedProperties["formula"].ToString();
 							if (formula_s.IndexOf("{G_L}", StringComparison.OrdinalIgnoreCase) != -1)
-								formula_s = formula_s.Replace("{G_L}", "{B_L}");
+								formula_s = Regex.Replace(formula_s, Regex.Escape("{G_L}"), "{B_L}", RegexOptions.IgnoreCase);
 							
 							// "{NLG}" also hard code here. Not good but now every unexpected column will have this formula.
 							if (formula_s.IndexOf("{NLG}", StringComparison.OrdinalIgnoreCase) != -1)
-								formula_s = formula_s.Replace("{NLG}", "{B_L}");
+								formula_s = Regex.Replace(formula_s, Regex.Escape("{NLG}"), "{B_L}", RegexOptions.IgnoreCase);
 
 							c.ExtendedProperties["formula"] = formula_s;
 						}
