@@ -1832,13 +1832,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						string fileName;
                         if (packets[i].PacketIndex != null && packets[i].PacketIndex != string.Empty)
                         {
-                            string index;
-							ConvertIndexForFileName(packets[i].PacketIndex, out index);
+                            string index = packets[i].PacketIndex;
+							if (packets[i].Data.Format == "XML")
+								ConvertIndexForFileName(packets[i].PacketIndex, out index);
 
 							if (packets[i].Data.Format == "IPT" || packets[i].Data.Format == "JPG")
 							{
 								index = RemoveExtension(index);
-								fileName = index + "." + packets[i].Data.Format;
+								fileName = (bSaveAsFamilySource ? "" : packets[i].PacketAspect + "-") + index + "." + packets[i].Data.Format;
 							}
 							else
 							{
