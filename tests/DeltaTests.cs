@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml;
 using Connectivity.Library.Common.ContentCenter.Objects;
@@ -101,11 +102,58 @@ namespace Connectivity.Library.Common.Tests
                 + Ptv("cd6c7a72-a28a-4e50-99a9-2c7f4e13e5ad", "", "<Term>ACME</Term>") + "</C>";
             RoundTrip(original, changed, "ParamTemplateValue", new XMLNodeParamTemplateValueIdentifier());
             // an element that loses all its children
+            XMLNodeIdentifier byRowId = new XMLNodeIdentifier("RowId");
             RoundTrip("<R><Row RowId=\"r1\"><Size>M6</Size></Row><Row RowId=\"r2\"><Size>M8</Size><Len>30</Len></Row></R>",
-                "<R><Row RowId=\"r1\"></Row><Row RowId=\"r2\"><Size>M8</Size></Row></R>", "Row", new XMLNodeIdentifier("RowId"));
+                "<R><Row RowId=\"r1\"></Row><Row RowId=\"r2\"><Size>M8</Size></Row></R>", "Row", byRowId);
+            byRowId.ClearMap(); // the generators work on clones of it, so it has built no map to clear
+            // family strings nodes told apart by an attribute of a sub node
+            RoundTrip("<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">b</Term></P></S>",
+                "<S><P><Term TermTemplateId=\"1\">a</Term></P><P><Term TermTemplateId=\"2\">c</Term></P></S>", "P", FamStrings("Term", "TermTemplateId"));
         }
 
-        private static void RoundTrip(string original, string changed, string nodeName, XMLNodeIdentifier id)
+        [Fact]
+        public void XmlDeltaGeneratorPassesOverNodesItCannotMatch()
+        {
+            // a deleted element that lacks its identifier's sub node is saved as deleted all the same
+            foreach (XMLNodeIdentifier id in new[] { new XMLNodeIdentifier("Ref", "Id"), FamStrings("Ref", "Id") })
+            {
+                XmlElement deleted = SavedDelta("<P><Parameter><Value>1</Value></Parameter></P>", "<P />", "Parameter", id);
+                Assert.Equal("10", ((XmlElement)deleted.SelectSingleNode("Parameter")).GetAttribute("CCDeltaStatus"));
+            }
+
+            // family resources kept: the deltas below an element the target lacks are passed over
+            ErrorCollection errors = new ErrorCollection();
+            XMLDeltaGenerator applier = new XMLDeltaGenerator("<R />", errors);
+            applier.KeepFamilyResources = true;
+            applier.Load(SavedDelta("<R><A><B>1</B></A></R>", "<R><A><B>2</B></A></R>", "A", null));
+            applier.ApplyDeltas();
+            Assert.Equal("<R />", applier.ChangedXml.OuterXml);
+        }
+
+        [Fact]
+        public void DeltaTesterFindsChildNodesOnlyTheSecondDocumentHas()
+        {
+            // on a difference RunBaseTest shows a message box, so the comparison is called itself
+            MethodInfo equal = typeof(DeltaTester).GetMethod("EqualXmlDocs", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (string second in new[] { "<R><A /><B /></R>", "<R><A><B /></A></R>" })
+            {
+                XmlDocument first = new XmlDocument(), other = new XmlDocument();
+                first.LoadXml("<R><A /></R>");
+                other.LoadXml(second);
+                Assert.False((bool)equal.Invoke(new DeltaTester(), new object[] { first, other }));
+            }
+        }
+
+        private static XMLNodeFamStringsIdentifier FamStrings(string subNode, string attribute)
+        {
+            XmlDocument nodeId = new XmlDocument();
+            nodeId.LoadXml("<NodeID SubNodeName=\"" + subNode + "\" AttrName=\"" + attribute + "\" />");
+            XMLNodeFamStringsIdentifier id = new XMLNodeFamStringsIdentifier();
+            id.Load(nodeId.DocumentElement);
+            return id;
+        }
+
+        private static XmlElement SavedDelta(string original, string changed, string nodeName, XMLNodeIdentifier id)
         {
             XMLDeltaGenerator generator = new XMLDeltaGenerator(original, changed);
             generator.AddNodeIdentifier(nodeName, id);
@@ -113,11 +161,15 @@ namespace Connectivity.Library.Common.Tests
             XmlDocument delta = new XmlDocument();
             delta.AppendChild(delta.CreateElement("Delta"));
             generator.Save(delta.DocumentElement);
+            return delta.DocumentElement;
+        }
 
+        private static void RoundTrip(string original, string changed, string nodeName, XMLNodeIdentifier id)
+        {
             // the node ids come back from the saved delta
             ErrorCollection errors = new ErrorCollection();
             XMLDeltaGenerator applier = new XMLDeltaGenerator(original, errors);
-            applier.Load(delta.DocumentElement);
+            applier.Load(SavedDelta(original, changed, nodeName, id));
             applier.ApplyDeltas();
             Assert.Equal(0, errors.ErrorCount);
             Assert.Equal(changed, applier.ChangedXml.OuterXml);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.XPath;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Data;
 using System.Security.Cryptography;
 using System.Collections;
@@ -767,7 +768,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						}
 						catch (Exception)
 						{
-							
+							throw;
 						}
 						break;	
 					case "modified":
@@ -796,6 +797,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						}
 						catch (Exception)
 						{
+							throw;
 						}
 						break;
 					case "deleted":
@@ -821,7 +823,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 							}
 							catch (Exception)
 							{
-
+								throw;
 							}
 						}
 						break;
@@ -897,7 +899,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		/// Now sort the Rows of target Family Table according to inUsingRows list.
 		/// 
 		/// This method will physically move DataRows of target family table in order to meet
-		/// the requirement.
+		/// the requirement; the rows not in the list follow in their old order.
 		/// </summary>
 		/// <param name="familyTableXml">target family table</param>
 		/// <param name="inUsingRows">rows in use</param>
@@ -929,6 +931,13 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 					}
 					
 					table.Rows.Add(dr);
+				}
+			}
+			foreach(DataRow dr_old in newTable.Rows)
+			{
+				if(!inUsingRows.Contains(dr_old["RID"].ToString()))
+				{
+					table.ImportRow(dr_old);
 				}
 			}
 
@@ -1359,7 +1368,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				{
 					if (c.ExtendedProperties.ContainsKey("classType") && 
 						c.ExtendedProperties["classType"].ToString() == "1" &&
-						c.ExtendedProperties.ContainsKey("formula"))
+						c.ExtendedProperties.ContainsKey("formula") &&
+						c.ExtendedProperties["formula"].ToString() != "")
 					{
 						string formula_s = c.ExtendedProperties["formula"].ToString();
 						formula_s = formula_s.Substring(1, formula_s.Length - 2);
@@ -1527,11 +1537,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						{
 							string formula_s = c.ExtendedProperties["formula"].ToString();
 							if (formula_s.IndexOf("{G_L}", StringComparison.OrdinalIgnoreCase) != -1)
-								formula_s = formula_s.Replace("{G_L}", "{B_L}");
+								formula_s = Regex.Replace(formula_s, Regex.Escape("{G_L}"), "{B_L}", RegexOptions.IgnoreCase);
 							
 							// "{NLG}" also hard code here. Not good but now every unexpected column will have this formula.
 							if (formula_s.IndexOf("{NLG}", StringComparison.OrdinalIgnoreCase) != -1)
-								formula_s = formula_s.Replace("{NLG}", "{B_L}");
+								formula_s = Regex.Replace(formula_s, Regex.Escape("{NLG}"), "{B_L}", RegexOptions.IgnoreCase);
 
 							c.ExtendedProperties["formula"] = formula_s;
 						}
@@ -1822,13 +1832,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 						string fileName;
                         if (packets[i].PacketIndex != null && packets[i].PacketIndex != string.Empty)
                         {
-                            string index;
-							ConvertIndexForFileName(packets[i].PacketIndex, out index);
+                            string index = packets[i].PacketIndex;
+							if (packets[i].Data.Format == "XML")
+								ConvertIndexForFileName(packets[i].PacketIndex, out index);
 
 							if (packets[i].Data.Format == "IPT" || packets[i].Data.Format == "JPG")
 							{
 								index = RemoveExtension(index);
-								fileName = index + "." + packets[i].Data.Format;
+								fileName = (bSaveAsFamilySource ? "" : packets[i].PacketAspect + "-") + index + "." + packets[i].Data.Format;
 							}
 							else
 							{

@@ -152,6 +152,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -295,7 +296,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 }
                 root = dest;
             }
-            if (m_Children != null)
+            if (m_Children != null && root != null)
             {
                 Hashtable idMapCopy = m_Generator.NodeIDMapCopy();
                 foreach (XMLNodeDeltaRecord rec in m_Children)

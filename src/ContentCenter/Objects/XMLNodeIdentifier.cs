@@ -223,6 +223,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             }
             //there is a sub node....get the valu from the elemen't sub nodes...
             fromSubNode = fromNode.SelectSingleNode(m_SubNodeName);
+            if (fromSubNode == null)
+            { return; }
             newElement = toNode.OwnerDocument.CreateElement(m_SubNodeName);
             toNode.AppendChild(newElement);
             if (curLen == 0)
@@ -290,7 +292,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
         /// </summary>
         public void ClearMap()
         {
-            m_Id2NodeMap.Clear();
+            if (m_Id2NodeMap != null)
+                m_Id2NodeMap.Clear();
         }
         #region Save/Load
         /// <summary>
