@@ -161,7 +161,7 @@ namespace Connectivity.Library.Common.Tests
             Assert.Contains("L(formula={G_L})", Dump(other));
         }
 
-        // Issue 9 item 1: these three fail when DeltaPublisher looks in another schema namespace than Package.
+        // These three fail when DeltaPublisher looks in another schema namespace than Package.
         [Fact]
         public void UpdatePacketReplacesOrAddsPacketsOfTheFamilyType()
         {
