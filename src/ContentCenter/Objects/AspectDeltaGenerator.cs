@@ -153,7 +153,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     continue;
                 }
                 // remember the error count.
-                int newErrorCount = m_ErrorCollection.ErrorCount;
+                int oldErrorCount = m_ErrorCollection.ErrorCount;
                 XMLDeltaGenerator generator = new XMLDeltaGenerator(GetDestDataXMLString(packet), m_ErrorCollection);
                 ProvideAmbiguousNodeIDs(generator);
                 generator.KeepFamilyResources = KeepFamilyResources;
@@ -161,7 +161,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 generator.ApplyDeltas();
                 // if no error has occured set the packet with the resulting XML.
                 // This avoids corruption of the result if an exception occurs.
-                if (newErrorCount == m_ErrorCollection.ErrorCount)
+                if (oldErrorCount == m_ErrorCollection.ErrorCount)
                 {
                     SetDestDataXML(packet, generator.ChangedXml);
                 }
