@@ -242,14 +242,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             {
                 return;
             }
-            XMLNodeIdentifier Id1 = NodeIdentifier(name);
-            if (Id1 != null)
+            XMLNodeIdentifier Id = NodeIdentifier(name);
+            if (Id != null)
             { // already registered on this generator; keep the existing node identifier
                 return;
             }
-            Id1 = new XMLNodeIdentifier();
-            Id1.Load(nodeIDElem);
-            AddNodeIdentifier(name, Id1);
+            Id = new XMLNodeIdentifier();
+            Id.Load(nodeIDElem);
+            AddNodeIdentifier(name, Id);
         }
 
         protected void ClearDeltaRecords()
