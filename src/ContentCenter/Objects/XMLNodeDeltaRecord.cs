@@ -238,9 +238,9 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                                 {
                                     // check if it is real change in Cell text; compare to existing column ids.
                                     string sColID = DeltaUtils.GetNodeAttributeValue(m_Element, "ColumnId");
-                                    string szNodeName1 = sColID.ToUpperInvariant();
-                                    string szResXLocPath1 = string.Format("//FamilyTable/Columns/Column[translate(@ColumnId,{0})='{1}']", gszUpperCaseTranslation, szNodeName1);
-                                    XmlNode spCC_Col = m_Generator.ChangedXml.SelectSingleNode(szResXLocPath1);
+                                    string szUpperColID = sColID.ToUpperInvariant();
+                                    string szColumnXPath = string.Format("//FamilyTable/Columns/Column[translate(@ColumnId,{0})='{1}']", gszUpperCaseTranslation, szUpperColID);
+                                    XmlNode spCC_Col = m_Generator.ChangedXml.SelectSingleNode(szColumnXPath);
                                     if (spCC_Col != null)
                                     {
                                         //Get the new Element and append to dest.
