@@ -110,7 +110,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
             packet.PacketNamespace = strNamespace;
             packet.PacketIndex = strIndex;
 
-            m_packets.Add((object)packet);
+            m_packets.Add(packet);
             return packet;
         }
 
@@ -120,7 +120,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
         /// </summary>
         public void AddPacket(PackagePacket packet)
         {
-            m_packets.Add((object)packet);
+            m_packets.Add(packet);
         }
 
 
@@ -148,7 +148,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
                     if (packets == null)
                         packets = new ArrayList();
 
-                    packets.Add((object)packet);
+                    packets.Add(packet);
                 }
             }
 
