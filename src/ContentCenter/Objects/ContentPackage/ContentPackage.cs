@@ -193,7 +193,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
 
 		public IPackageObject AddPackageObject()
 		{
-			return AddObject() as IPackageObject;
+			return AddObject();
 		}
 
 		#endregion
