@@ -160,8 +160,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects.ContentPackage
                 writer.Close();
             }
 
-            byte[] abData = stream.ToArray();
-            SetDataUncompressedBytes(abData);
+            SetDataUncompressedBytes(stream.ToArray());
 
             this.Format = PackagePacketData.FMT_XML;
         }
