@@ -42,8 +42,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		}
 		public override XMLNodeIdentifier Clone()
 		{
-			XMLNodeParamTemplateValueIdentifier newObj = new XMLNodeParamTemplateValueIdentifier();
-			return (newObj);
+			return (new XMLNodeParamTemplateValueIdentifier());
 		}
 		public override bool IgnoreNode(XmlNode elem)
 		{
