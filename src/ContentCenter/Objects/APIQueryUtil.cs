@@ -49,11 +49,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 				if (oSet.InternalName == strCL)
 				{
-					propSetCL = (PropertySet)oSet;
+					propSetCL = oSet;
 				}
 				if (oSet.InternalName == strDT)
 				{
-					propSetDT = (PropertySet)oSet ;
+					propSetDT = oSet ;
 				}
 				if(oSet.Name == "ContentCenter")
 				{

@@ -221,10 +221,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 }
                 if (regKey != null)
                 {
-                    regKey.SetValue(@"Width", (int)width);
-                    regKey.SetValue(@"Height", (int)height);
-                    regKey.SetValue(@"XPos", (int)xpos);
-                    regKey.SetValue(@"YPos", (int)ypos);
+                    regKey.SetValue(@"Width", width);
+                    regKey.SetValue(@"Height", height);
+                    regKey.SetValue(@"XPos", xpos);
+                    regKey.SetValue(@"YPos", ypos);
                     regKey.Close();
                 }
             }
