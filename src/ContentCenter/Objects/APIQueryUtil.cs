@@ -1029,12 +1029,12 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 XmlElement ndRoot = XmlUtil.AddElement(doc, "ContentQuery", "");
 
                 // constrain to the library
-                XmlElement ndRetRowId = XmlUtil.AddElement(ndRoot, "Constraint", "");
-                XmlUtil.AddAttribute(ndRetRowId, "Type", "kLibraryObject");
+                XmlElement ndLibCons = XmlUtil.AddElement(ndRoot, "Constraint", "");
+                XmlUtil.AddAttribute(ndLibCons, "Type", "kLibraryObject");
 
-                XmlElement ndRowIdProp = XmlUtil.AddElement(ndRetRowId, "Property", "");
-                XmlUtil.AddAttribute(ndRowIdProp, "Name", "InternalName");
-                XmlUtil.AddAttribute(ndRowIdProp, "Value", libID);
+                XmlElement ndLibConsProp = XmlUtil.AddElement(ndLibCons, "Property", "");
+                XmlUtil.AddAttribute(ndLibConsProp, "Name", "InternalName");
+                XmlUtil.AddAttribute(ndLibConsProp, "Value", libID);
 
                 // Add constraint on family id
                 XmlElement ndFamCons = XmlUtil.AddElement(ndRoot, "Constraint", "");
