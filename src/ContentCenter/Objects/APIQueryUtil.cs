@@ -198,17 +198,17 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 			if (strSCat == null) strSCat = "";
             
-			string strStr = string.Empty;
+			string strFileName = string.Empty;
             
 			oProp = propSetCL.get_ItemByPropId(21); //moniker
 			if (oProp != null)  
 			{
-				strStr = (string)oProp.Value;  
+				strFileName = (string)oProp.Value;  
 			}
-			if (strStr == null) strStr = "";
+			if (strFileName == null) strFileName = "";
 
-			if (strStr.LastIndexOf(".ipt") < 0)
-				strStr += ".ipt";
+			if (strFileName.LastIndexOf(".ipt") < 0)
+				strFileName += ".ipt";
 
 			string strPath = app.FileLocations.ContentCenterPath;
             
@@ -222,7 +222,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			if (strSCat.Length > 0)
 				strFile += "\\" + LegalizeFileName(strSCat);
 
-			strFile += "\\" + LegalizeFileName(strStr);
+			strFile += "\\" + LegalizeFileName(strFileName);
 
 			if (filePath.ToLower() == strFile.ToLower())
 				return true;
