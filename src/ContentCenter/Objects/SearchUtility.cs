@@ -591,14 +591,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			resultDocWriter.WriteEndElement ();
 			resultDocWriter.Close ();
 
-			XmlDocument mNativeQuery = new XmlDocument ();
-			mNativeQuery.LoadXml(sw.ToString ());
+			XmlDocument nativeQueryDoc = new XmlDocument ();
+			nativeQueryDoc.LoadXml(sw.ToString ());
 
 			// create the serializer for our query object model
 			XmlSerializer xs = new XmlSerializer ( typeof(ContentQuery) );
 			try
 			{
-				mQuery = (ContentQuery)xs.Deserialize (new XmlNodeReader(mNativeQuery.DocumentElement) );
+				mQuery = (ContentQuery)xs.Deserialize (new XmlNodeReader(nativeQueryDoc.DocumentElement) );
 			}
 			catch (System.Exception)
 			{
