@@ -616,17 +616,17 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		/// <returns> Result indicator.</returns>
 		public bool Search (SecurityContext secCtxt, string lang,bool recurse)
 		{
-			CCServerProxies.Performance.Log log1 = 
+			CCServerProxies.Performance.Log perfLog = 
 				new CCServerProxies.Performance.Log("SearchUtility::Search", "");
 			if ( !mIsInitialized || secCtxt == null )
 			{
-				log1.Dispose();
+				perfLog.Dispose();
 				return false;
 			}
 
 			if ( mLibraryIds.Count == 0 )
 			{
-				log1.Dispose();
+				perfLog.Dispose();
 				throw new COMException ("No libraries available", unchecked((int)0x80004005));
 			}
 
@@ -678,7 +678,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				{
 				}
 			}
-			log1.Dispose();
+			perfLog.Dispose();
 
 			
 			//full failure
