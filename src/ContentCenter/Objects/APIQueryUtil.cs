@@ -283,9 +283,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				if (!isRefresh) ///// refresh case - already OK
 				{
 					Document sourceDoc = (Document)occr.Definition.Document;
-					Inventor.Application app = InvAppWrapper.Application;
 
-					QueryFamilyMember(app,catalogID,ref familyID,ref memberID,isTransPlus);
+					QueryFamilyMember(InvAppWrapper.Application,catalogID,ref familyID,ref memberID,isTransPlus);
 				}   
 
 				if (familyID.Length == 0 || memberID.Length == 0) return false;

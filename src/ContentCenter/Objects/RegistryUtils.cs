@@ -261,9 +261,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
         {
             Regex re = new Regex(@"(\d|\.|\d)+");
 
-            string match = re.Match(version).ToString();
-
-            return match;
+            return re.Match(version).ToString();
         }
 
         public static string GetHelpFilePath()

@@ -736,8 +736,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             material = boundObj as Inventor.Material;
             materialInternalName = material.InternalName;
 
-            byte[] byteArray = System.Text.Encoding.Unicode.GetBytes(materialInternalName) ;
-            materialInternalName = System.Convert.ToBase64String(byteArray);
+            materialInternalName = System.Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(materialInternalName));
          }
          catch (System.Exception)
          {
