@@ -266,8 +266,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 
         public static string GetHelpFilePath()
         {
-            SoftwareVersion ls = InvAppWrapper.Application.SoftwareVersion;
-            return "ADMMain_" + ls.Major.ToString() + "_" + ls.Minor.ToString() + ".chm";
+            SoftwareVersion ver = InvAppWrapper.Application.SoftwareVersion;
+            return "ADMMain_" + ver.Major.ToString() + "_" + ver.Minor.ToString() + ".chm";
         }
 
         [SuppressMessage("Microsoft.Design", "CA1062:ValidateArgumentsOfPublicMethods")]
