@@ -49,11 +49,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 				if (oSet.InternalName == strCL)
 				{
-					propSetCL = (PropertySet)oSet;
+					propSetCL = oSet;
 				}
 				if (oSet.InternalName == strDT)
 				{
-					propSetDT = (PropertySet)oSet ;
+					propSetDT = oSet ;
 				}
 				if(oSet.Name == "ContentCenter")
 				{
@@ -198,17 +198,17 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 			if (strSCat == null) strSCat = "";
             
-			string strStr = string.Empty;
+			string strFileName = string.Empty;
             
 			oProp = propSetCL.get_ItemByPropId(21); //moniker
 			if (oProp != null)  
 			{
-				strStr = (string)oProp.Value;  
+				strFileName = (string)oProp.Value;  
 			}
-			if (strStr == null) strStr = "";
+			if (strFileName == null) strFileName = "";
 
-			if (strStr.LastIndexOf(".ipt") < 0)
-				strStr += ".ipt";
+			if (strFileName.LastIndexOf(".ipt") < 0)
+				strFileName += ".ipt";
 
 			string strPath = app.FileLocations.ContentCenterPath;
             
@@ -222,7 +222,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			if (strSCat.Length > 0)
 				strFile += "\\" + LegalizeFileName(strSCat);
 
-			strFile += "\\" + LegalizeFileName(strStr);
+			strFile += "\\" + LegalizeFileName(strFileName);
 
 			if (filePath.ToLower() == strFile.ToLower())
 				return true;
@@ -283,9 +283,8 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				if (!isRefresh) ///// refresh case - already OK
 				{
 					Document sourceDoc = (Document)occr.Definition.Document;
-					Inventor.Application app = InvAppWrapper.Application;
 
-					QueryFamilyMember(app,catalogID,ref familyID,ref memberID,isTransPlus);
+					QueryFamilyMember(InvAppWrapper.Application,catalogID,ref familyID,ref memberID,isTransPlus);
 				}   
 
 				if (familyID.Length == 0 || memberID.Length == 0) return false;
@@ -1029,12 +1028,12 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 XmlElement ndRoot = XmlUtil.AddElement(doc, "ContentQuery", "");
 
                 // constrain to the library
-                XmlElement ndRetRowId = XmlUtil.AddElement(ndRoot, "Constraint", "");
-                XmlUtil.AddAttribute(ndRetRowId, "Type", "kLibraryObject");
+                XmlElement ndLibCons = XmlUtil.AddElement(ndRoot, "Constraint", "");
+                XmlUtil.AddAttribute(ndLibCons, "Type", "kLibraryObject");
 
-                XmlElement ndRowIdProp = XmlUtil.AddElement(ndRetRowId, "Property", "");
-                XmlUtil.AddAttribute(ndRowIdProp, "Name", "InternalName");
-                XmlUtil.AddAttribute(ndRowIdProp, "Value", libID);
+                XmlElement ndLibConsProp = XmlUtil.AddElement(ndLibCons, "Property", "");
+                XmlUtil.AddAttribute(ndLibConsProp, "Name", "InternalName");
+                XmlUtil.AddAttribute(ndLibConsProp, "Value", libID);
 
                 // Add constraint on family id
                 XmlElement ndFamCons = XmlUtil.AddElement(ndRoot, "Constraint", "");

@@ -221,10 +221,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 }
                 if (regKey != null)
                 {
-                    regKey.SetValue(@"Width", (int)width);
-                    regKey.SetValue(@"Height", (int)height);
-                    regKey.SetValue(@"XPos", (int)xpos);
-                    regKey.SetValue(@"YPos", (int)ypos);
+                    regKey.SetValue(@"Width", width);
+                    regKey.SetValue(@"Height", height);
+                    regKey.SetValue(@"XPos", xpos);
+                    regKey.SetValue(@"YPos", ypos);
                     regKey.Close();
                 }
             }
@@ -261,15 +261,13 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
         {
             Regex re = new Regex(@"(\d|\.|\d)+");
 
-            string match = re.Match(version).ToString();
-
-            return match;
+            return re.Match(version).ToString();
         }
 
         public static string GetHelpFilePath()
         {
-            SoftwareVersion ls = InvAppWrapper.Application.SoftwareVersion;
-            return "ADMMain_" + ls.Major.ToString() + "_" + ls.Minor.ToString() + ".chm";
+            SoftwareVersion ver = InvAppWrapper.Application.SoftwareVersion;
+            return "ADMMain_" + ver.Major.ToString() + "_" + ver.Minor.ToString() + ".chm";
         }
 
         [SuppressMessage("Microsoft.Design", "CA1062:ValidateArgumentsOfPublicMethods")]

@@ -591,14 +591,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			resultDocWriter.WriteEndElement ();
 			resultDocWriter.Close ();
 
-			XmlDocument mNativeQuery = new XmlDocument ();
-			mNativeQuery.LoadXml(sw.ToString ());
+			XmlDocument nativeQueryDoc = new XmlDocument ();
+			nativeQueryDoc.LoadXml(sw.ToString ());
 
 			// create the serializer for our query object model
 			XmlSerializer xs = new XmlSerializer ( typeof(ContentQuery) );
 			try
 			{
-				mQuery = (ContentQuery)xs.Deserialize (new XmlNodeReader(mNativeQuery.DocumentElement) );
+				mQuery = (ContentQuery)xs.Deserialize (new XmlNodeReader(nativeQueryDoc.DocumentElement) );
 			}
 			catch (System.Exception)
 			{
@@ -616,17 +616,17 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		/// <returns> Result indicator.</returns>
 		public bool Search (SecurityContext secCtxt, string lang,bool recurse)
 		{
-			CCServerProxies.Performance.Log log1 = 
+			CCServerProxies.Performance.Log perfLog = 
 				new CCServerProxies.Performance.Log("SearchUtility::Search", "");
 			if ( !mIsInitialized || secCtxt == null )
 			{
-				log1.Dispose();
+				perfLog.Dispose();
 				return false;
 			}
 
 			if ( mLibraryIds.Count == 0 )
 			{
-				log1.Dispose();
+				perfLog.Dispose();
 				throw new COMException ("No libraries available", unchecked((int)0x80004005));
 			}
 
@@ -678,7 +678,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				{
 				}
 			}
-			log1.Dispose();
+			perfLog.Dispose();
 
 			
 			//full failure
@@ -736,8 +736,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             material = boundObj as Inventor.Material;
             materialInternalName = material.InternalName;
 
-            byte[] byteArray = System.Text.Encoding.Unicode.GetBytes(materialInternalName) ;
-            materialInternalName = System.Convert.ToBase64String(byteArray);
+            materialInternalName = System.Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(materialInternalName));
          }
          catch (System.Exception)
          {
