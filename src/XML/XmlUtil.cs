@@ -13,17 +13,17 @@ namespace Connectivity.Library.Common.XML
 				objDoc = (XmlDocument)objNode;
 			}
 			
-			XmlElement foo;
+			XmlElement element;
 
 
-			foo = objDoc.CreateElement(strName);
+			element = objDoc.CreateElement(strName);
 			if (strValue != null)
 			{
-				foo.InnerText = strValue;
+				element.InnerText = strValue;
 			}
 
-			objNode.AppendChild(foo);
-			return foo;
+			objNode.AppendChild(element);
+			return element;
 		}
 
 		public static XmlAttribute AddAttribute(this XmlNode objNode, string strName, string strValue)
@@ -34,14 +34,14 @@ namespace Connectivity.Library.Common.XML
 				objDoc = (XmlDocument)objNode;
 			}
 			
-			XmlAttribute foo;
+			XmlAttribute attribute;
 
 
-			foo = objDoc.CreateAttribute(strName);
-			if (strValue != null) foo.Value = strValue;
+			attribute = objDoc.CreateAttribute(strName);
+			if (strValue != null) attribute.Value = strValue;
 
-			objNode.Attributes.SetNamedItem(foo);
-			return foo;
+			objNode.Attributes.SetNamedItem(attribute);
+			return attribute;
 
 		}
 
@@ -53,21 +53,21 @@ namespace Connectivity.Library.Common.XML
 				objDoc = (XmlDocument)objNode;
 			}
 			
-			XmlProcessingInstruction foo;
+			XmlProcessingInstruction pi;
 
 
-			foo = objDoc.CreateProcessingInstruction(strName,strValue);
+			pi = objDoc.CreateProcessingInstruction(strName,strValue);
 
-			objNode.AppendChild(foo);
-			return foo;
+			objNode.AppendChild(pi);
+			return pi;
 		}
 
 		public static XmlDocument Parse(string strXml)
 		{
-			XmlDocument foo;
-			foo = new XmlDocument();
-			foo.LoadXml(strXml);
-			return foo;
+			XmlDocument doc;
+			doc = new XmlDocument();
+			doc.LoadXml(strXml);
+			return doc;
 		}
 
 		/// <summary>
