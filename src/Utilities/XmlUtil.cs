@@ -31,11 +31,11 @@ namespace Connectivity.Library.Common.Utilities
 			XmlDocument objDoc = objNode.OwnerDocument;
 			if( objDoc == null )
 				objDoc = (XmlDocument)objNode;
-			XmlElement e1 = objDoc.CreateElement( strName );
+			XmlElement element = objDoc.CreateElement( strName );
 			if( strValue != null )
-				e1.InnerText = strValue;
-			objNode.AppendChild( e1 );
-			return e1;
+				element.InnerText = strValue;
+			objNode.AppendChild( element );
+			return element;
 		}
 	
 		static public XmlAttribute AddAttribute( XmlNode objNode, string strName, string strValue )
@@ -44,11 +44,11 @@ namespace Connectivity.Library.Common.Utilities
 			XmlDocument objDoc = objNode.OwnerDocument;	
 			if( objDoc == null )
 				objDoc = (XmlDocument)objNode;
-			XmlAttribute attr1 = objDoc.CreateAttribute(strName);
+			XmlAttribute attribute = objDoc.CreateAttribute(strName);
 			if( strValue != null )
-				attr1.Value = strValue;
-			objNode.Attributes.SetNamedItem( attr1 );
-			return attr1;
+				attribute.Value = strValue;
+			objNode.Attributes.SetNamedItem( attribute );
+			return attribute;
 		}
 
 		static public XmlProcessingInstruction AddPI( XmlNode objNode, string strName, string strValue )
