@@ -36,20 +36,20 @@ namespace Connectivity.Library.Common.Performance
 			{
 				// LibraryLogging must be stored as a DWORD, because the (int) cast throws for any
 				// other value type; any value above zero turns logging on.
-				RegistryKey regKeyLM = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Autodesk");
-				if (regKeyLM != null)
+				RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Autodesk");
+				if (regKey != null)
 				{
-					Object obj = regKeyLM.GetValue("LibraryLogging");
+					Object obj = regKey.GetValue("LibraryLogging");
 					if (obj != null)
 						g_bLogging = ((int)obj > 0);
 
 					if (g_bLogging)
 					{
-						obj = regKeyLM.GetValue("LibraryLoggingPath");
+						obj = regKey.GetValue("LibraryLoggingPath");
 						if (obj != null)
 							g_sLogPath = (String)obj;
 					}
-					regKeyLM.Close();
+					regKey.Close();
 				}
 				// Set even when the key is missing, so the registry is read only once per process
 				// and later changes to it are ignored.
