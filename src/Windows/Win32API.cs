@@ -379,8 +379,8 @@ namespace Connectivity.Library.Common.Windows
 				0,  
 				nWidth,
 				rc.bottom,
-				(int)Win32API.SWP_NOZORDER | 
-				(int)Win32API.SWP_NOOWNERZORDER);
+				Win32API.SWP_NOZORDER | 
+				Win32API.SWP_NOOWNERZORDER);
 
 			// The right window starts where the left one ends; continuing the example, it is
 			// placed at x 300 with width 1916 - 300 = 1616 and height 1036, the same height as the
@@ -390,8 +390,8 @@ namespace Connectivity.Library.Common.Windows
 				0,
 				rc.right - nWidth,
 				rc.bottom,
-				(int)Win32API.SWP_NOZORDER | 
-				(int)Win32API.SWP_NOOWNERZORDER);
+				Win32API.SWP_NOZORDER | 
+				Win32API.SWP_NOOWNERZORDER);
 
 		}
 
