@@ -426,16 +426,16 @@ namespace Connectivity.Library.Common.AlfDB
 						strValue = BytesToString(input.ReadBytes(intDataArr[i,4]));
 						break;
 					case VarEnum.VT_INT:
-						int n = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
-						strValue = n.ToString();
+						int intValue = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
+						strValue = intValue.ToString();
 						break;
 					case VarEnum.VT_I1:
-						byte o = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
-						strValue = o.ToString();
+						byte byteValue = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
+						strValue = byteValue.ToString();
 						break;
 					case VarEnum.VT_R4:
-						float p = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
-						strValue = p.ToString();
+						float floatValue = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
+						strValue = floatValue.ToString();
 						break;
 					default:
 						strValue="";
@@ -503,16 +503,16 @@ namespace Connectivity.Library.Common.AlfDB
 							strValue = BytesToString(input.ReadBytes(intDataArr[i,4]));
 							break;
 						case VarEnum.VT_INT:
-							int n = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
-							strValue = n.ToString();
+							int intValue = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
+							strValue = intValue.ToString();
 							break;
 						case VarEnum.VT_I1:
-							byte o = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
-							strValue = o.ToString();
+							byte byteValue = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
+							strValue = byteValue.ToString();
 							break;
 						case VarEnum.VT_R4:
-							float p = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
-							strValue = p.ToString();
+							float floatValue = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
+							strValue = floatValue.ToString();
 							break;
 						default:
 							strValue="";
