@@ -453,8 +453,8 @@ namespace Connectivity.Library.Common.AlfDB
 
 		protected override void ProcessRecord( BinaryReader input, int[] intColSize, XmlNode node )
 		{
-			int mId = input.ReadInt32(); // ID of actual part in part.alfdb
-			XmlUtil.AddAttribute( node, "deltaSourceIdx", mId.ToString() );
+			int deltaSourceIdx = input.ReadInt32(); // ID of actual part in part.alfdb
+			XmlUtil.AddAttribute( node, "deltaSourceIdx", deltaSourceIdx.ToString() );
 
 			byte[] buffer = input.ReadBytes(intColSize[1]); // delta binary info
 			ProcessDeltaArray( buffer, node ); 
@@ -528,8 +528,8 @@ namespace Connectivity.Library.Common.AlfDB
 
 		protected override void ProcessRecord( BinaryReader input, int[] intColSize, XmlNode node )
 		{
-			int mId = input.ReadInt32(); // ID of actual part in part.alfdb
-			XmlUtil.AddAttribute( node, "rid", mId.ToString() );
+			int recordId = input.ReadInt32(); // ID of actual part in part.alfdb
+			XmlUtil.AddAttribute( node, "rid", recordId.ToString() );
 
 			byte[] buffer = input.ReadBytes(intColSize[1]); // delta binary info
 			ProcessDeltaArray( buffer, node ); 
@@ -546,8 +546,8 @@ namespace Connectivity.Library.Common.AlfDB
 			// 2 columns
 			string strBranch = BytesToString( input.ReadBytes(intColSize[0])); 
 			XmlUtil.AddElement( node, "branch", strBranch );
-			int mId = input.ReadInt32();
-			XmlUtil.AddElement( node, "idPart", mId.ToString() );
+			int partId = input.ReadInt32();
+			XmlUtil.AddElement( node, "idPart", partId.ToString() );
 		}
 	}
 
