@@ -104,11 +104,11 @@ namespace Connectivity.Library.Common.Utilities
         [Obsolete("** remove immediately **")]
         public static void TestCopyBuffer(byte[] buf)
         {
-            sbyte[] buf1 = CopyBuffer(buf);
-            byte[] buf2 = CopyBuffer(buf1);
-            for (long j = 0; j < buf2.Length; j++)
+            sbyte[] signedBuf = CopyBuffer(buf);
+            byte[] roundTripBuf = CopyBuffer(signedBuf);
+            for (long j = 0; j < roundTripBuf.Length; j++)
             {
-                if (buf2[j] != buf[j])
+                if (roundTripBuf[j] != buf[j])
                 {
                     return;
                 }
@@ -140,15 +140,15 @@ namespace Connectivity.Library.Common.Utilities
                     fs.Close();
                     
                     TestCopyBuffer(buffer);
-                    byte[] buffer1 = DeflateBuffer(buffer);
-                    byte[] buffer2 = InflateBuffer(buffer1);
-                    buffer1 = null;
+                    byte[] deflatedBuffer = DeflateBuffer(buffer);
+                    byte[] inflatedBuffer = InflateBuffer(deflatedBuffer);
+                    deflatedBuffer = null;
 
                     long j;
 
-                    for (j = 0; j < buffer2.Length; j++)
+                    for (j = 0; j < inflatedBuffer.Length; j++)
                     {
-                        if (buffer2[j] != buffer[j])
+                        if (inflatedBuffer[j] != buffer[j])
                         {
                             break;
                         }
@@ -156,7 +156,7 @@ namespace Connectivity.Library.Common.Utilities
 
 
                     System.IO.FileStream outFile = new System.IO.FileStream(@"c:\temp\test-out.txt", System.IO.FileMode.Create);
-                    outFile.Write(buffer2, 0, buffer2.Length);
+                    outFile.Write(inflatedBuffer, 0, inflatedBuffer.Length);
                     outFile.Close();
                 }
             }
