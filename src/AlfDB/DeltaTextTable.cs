@@ -50,8 +50,8 @@ public class DeltaTextTable : AlfTableLoader2
     protected override void ProcessRecord(BinaryReader input, int[] intColSize, XmlNode node)
     {
         // Column 0 holds the file name, and column 1 gives the byte length of the delta blob.
-        var str = BytesToString(input.ReadBytes(intColSize[0]));
-        node.AddAttribute("fileName", str);
+        var fileName = BytesToString(input.ReadBytes(intColSize[0]));
+        node.AddAttribute("fileName", fileName);
         var fileData = input.ReadBytes(intColSize[1]);
         ProcessDeltaArray(fileData, node);
     }
