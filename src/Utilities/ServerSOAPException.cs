@@ -48,7 +48,7 @@ namespace Connectivity.Library.Common.Utilities
             }
             else if (ex is ServerSOAPException)
             {
-                this.HResult = ((ServerSOAPException)ex).HResult;
+                this.HResult = ex.HResult;
             }
         }
         
