@@ -426,16 +426,16 @@ namespace Connectivity.Library.Common.AlfDB
 						strValue = BytesToString(input.ReadBytes(intDataArr[i,4]));
 						break;
 					case VarEnum.VT_INT:
-						int n = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
-						strValue = n.ToString();
+						int intValue = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
+						strValue = intValue.ToString();
 						break;
 					case VarEnum.VT_I1:
-						byte o = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
-						strValue = o.ToString();
+						byte byteValue = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
+						strValue = byteValue.ToString();
 						break;
 					case VarEnum.VT_R4:
-						float p = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
-						strValue = p.ToString();
+						float floatValue = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
+						strValue = floatValue.ToString();
 						break;
 					default:
 						strValue="";
@@ -453,8 +453,8 @@ namespace Connectivity.Library.Common.AlfDB
 
 		protected override void ProcessRecord( BinaryReader input, int[] intColSize, XmlNode node )
 		{
-			int mId = input.ReadInt32(); // ID of actual part in part.alfdb
-			XmlUtil.AddAttribute( node, "deltaSourceIdx", mId.ToString() );
+			int deltaSourceIdx = input.ReadInt32(); // ID of actual part in part.alfdb
+			XmlUtil.AddAttribute( node, "deltaSourceIdx", deltaSourceIdx.ToString() );
 
 			byte[] buffer = input.ReadBytes(intColSize[1]); // delta binary info
 			ProcessDeltaArray( buffer, node ); 
@@ -503,16 +503,16 @@ namespace Connectivity.Library.Common.AlfDB
 							strValue = BytesToString(input.ReadBytes(intDataArr[i,4]));
 							break;
 						case VarEnum.VT_INT:
-							int n = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
-							strValue = n.ToString();
+							int intValue = (intDataArr[i,4]==4) ? input.ReadInt32() : 0;
+							strValue = intValue.ToString();
 							break;
 						case VarEnum.VT_I1:
-							byte o = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
-							strValue = o.ToString();
+							byte byteValue = (intDataArr[i,4]==1) ? input.ReadByte() : (byte)0;
+							strValue = byteValue.ToString();
 							break;
 						case VarEnum.VT_R4:
-							float p = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
-							strValue = p.ToString();
+							float floatValue = (intDataArr[i,4]==4) ? input.ReadSingle() : (float)0;
+							strValue = floatValue.ToString();
 							break;
 						default:
 							strValue="";
@@ -528,8 +528,8 @@ namespace Connectivity.Library.Common.AlfDB
 
 		protected override void ProcessRecord( BinaryReader input, int[] intColSize, XmlNode node )
 		{
-			int mId = input.ReadInt32(); // ID of actual part in part.alfdb
-			XmlUtil.AddAttribute( node, "rid", mId.ToString() );
+			int recordId = input.ReadInt32(); // ID of actual part in part.alfdb
+			XmlUtil.AddAttribute( node, "rid", recordId.ToString() );
 
 			byte[] buffer = input.ReadBytes(intColSize[1]); // delta binary info
 			ProcessDeltaArray( buffer, node ); 
@@ -546,8 +546,8 @@ namespace Connectivity.Library.Common.AlfDB
 			// 2 columns
 			string strBranch = BytesToString( input.ReadBytes(intColSize[0])); 
 			XmlUtil.AddElement( node, "branch", strBranch );
-			int mId = input.ReadInt32();
-			XmlUtil.AddElement( node, "idPart", mId.ToString() );
+			int partId = input.ReadInt32();
+			XmlUtil.AddElement( node, "idPart", partId.ToString() );
 		}
 	}
 
