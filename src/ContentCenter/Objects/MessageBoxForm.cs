@@ -409,8 +409,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             int lineHeight = Font.Height;
             // The 10 is fixed padding added before any line.
             int calculatedHeight = 10;
-            string[] array = lines;
-            foreach (string line in array)
+            foreach (string line in lines)
             {
                 if (!string.IsNullOrEmpty(line))
                 {
