@@ -420,7 +420,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                 }
                 // An empty line, such as a blank line between paragraphs, adds one and a half font
                 // heights: 21 pixels for a font height of 14.
-                calculatedHeight += (int)((float)lineHeight * 1.5f);
+                calculatedHeight += (int)(lineHeight * 1.5f);
             }
             // The same difference, which may be negative, goes to both the label and the form, so
             // the bottom button panel keeps its height while the text area grows or shrinks to
