@@ -27,7 +27,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
             get
             {
 
-                GeneralOptions generalOptions = (GeneralOptions)m_pApplication.GeneralOptions;
+                GeneralOptions generalOptions = m_pApplication.GeneralOptions;
                 int textSize = generalOptions.TextSize;
                 string textAppearance = generalOptions.TextAppearance;
 
