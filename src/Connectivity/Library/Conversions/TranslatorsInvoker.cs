@@ -15,9 +15,9 @@ namespace Connectivity.Library.Conversions
                 type[2] = System.Type.GetType("System.String");
 
                 object[] oArg= new object[3];
-                oArg[0] = (object)xmlSTR;
-                oArg[1] = (object)bIsNew;
-                oArg[2] = (object)defaultLang;
+                oArg[0] = xmlSTR;
+                oArg[1] = bIsNew;
+                oArg[2] = defaultLang;
                 return (string)translatorType.GetMethod("TranslateFullXML", type).Invoke(null, oArg);
             }
             catch (Exception )
@@ -35,7 +35,7 @@ namespace Connectivity.Library.Conversions
                 type[0] = System.Type.GetType("System.String");
 
                 object[] oArg = new object[1];
-                oArg[0] =(object) newFamilyXml;
+                oArg[0] = newFamilyXml;
                 return (string)translatorType.GetMethod("TranslateToOldFamilyXML", type).Invoke(null, oArg);
             }
             catch (Exception)
