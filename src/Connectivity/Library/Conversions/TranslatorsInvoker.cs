@@ -9,16 +9,16 @@ namespace Connectivity.Library.Conversions
         {
             try{
                 Type translatorType = Assembly.Load("CCCBL").GetType("Translators.FromOldToNew");
-                Type[] type = new Type[3];
-                type[0] = System.Type.GetType("System.String");
-                type[1] = System.Type.GetType("System.Boolean");
-                type[2] = System.Type.GetType("System.String");
+                Type[] paramTypes = new Type[3];
+                paramTypes[0] = System.Type.GetType("System.String");
+                paramTypes[1] = System.Type.GetType("System.Boolean");
+                paramTypes[2] = System.Type.GetType("System.String");
 
                 object[] oArg= new object[3];
                 oArg[0] = xmlSTR;
                 oArg[1] = bIsNew;
                 oArg[2] = defaultLang;
-                return (string)translatorType.GetMethod("TranslateFullXML", type).Invoke(null, oArg);
+                return (string)translatorType.GetMethod("TranslateFullXML", paramTypes).Invoke(null, oArg);
             }
             catch (Exception )
             {
@@ -31,12 +31,12 @@ namespace Connectivity.Library.Conversions
         {
             try {
                 Type translatorType = Assembly.Load("CCCBL").GetType("Translators.FromNewToOld");
-                Type[] type = new Type[1];
-                type[0] = System.Type.GetType("System.String");
+                Type[] paramTypes = new Type[1];
+                paramTypes[0] = System.Type.GetType("System.String");
 
                 object[] oArg = new object[1];
                 oArg[0] = newFamilyXml;
-                return (string)translatorType.GetMethod("TranslateToOldFamilyXML", type).Invoke(null, oArg);
+                return (string)translatorType.GetMethod("TranslateToOldFamilyXML", paramTypes).Invoke(null, oArg);
             }
             catch (Exception)
             {
