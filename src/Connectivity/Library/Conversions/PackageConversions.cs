@@ -34,7 +34,7 @@ namespace Connectivity.Library.Conversions
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(translatedStr);
 
-            ArrayList pkst_lst = (ArrayList)package.Objects[0].ObjectTypes[0].PacketsRef;
+            ArrayList pkst_lst = package.Objects[0].ObjectTypes[0].PacketsRef;
             for (int inx = pkst_lst.Count - 1; inx >= 0; inx--)
             {
                 PackagePacket pkst = (PackagePacket)pkst_lst[inx];
