@@ -310,16 +310,16 @@ namespace Connectivity.Library.Conversions
         /// <param name="node">XmlNode data to be added in the package</param>
         public static void AddNodeToPackage(ref Package package, string aspectName, string attrName , XmlNode node)
         {
-            XmlDocument familyParametersTemp = new XmlDocument();
-            XmlNode paramNodeTmp = familyParametersTemp.ImportNode(node, true);
-            familyParametersTemp.AppendChild(paramNodeTmp);
+            XmlDocument packetXml = new XmlDocument();
+            XmlNode paramNodeTmp = packetXml.ImportNode(node, true);
+            packetXml.AppendChild(paramNodeTmp);
 
             XmlElement xEle = (XmlElement)node;
             string serverIndex = (null != attrName) ? xEle.GetAttribute(attrName) : null;
 
             Connectivity.Library.Common.ContentCenter.Objects.DeltaPublisher.
                 UpdatePacket(ref package, aspectName, 
-                serverIndex, familyParametersTemp);
+                serverIndex, packetXml);
         }
 
         /// <summary>
@@ -327,12 +327,12 @@ namespace Connectivity.Library.Conversions
         /// </summary>
         public static void AddNodeToPackage2(ref Package package, string aspectName, string serverIndex, XmlNode node)
         {
-            XmlDocument familyParametersTemp = new XmlDocument();
-            XmlNode paramNodeTmp = familyParametersTemp.ImportNode(node, true);
-            familyParametersTemp.AppendChild(paramNodeTmp);
+            XmlDocument packetXml = new XmlDocument();
+            XmlNode paramNodeTmp = packetXml.ImportNode(node, true);
+            packetXml.AppendChild(paramNodeTmp);
 
             Connectivity.Library.Common.ContentCenter.Objects.DeltaPublisher.
-                UpdatePacket(ref package, aspectName, serverIndex, familyParametersTemp);
+                UpdatePacket(ref package, aspectName, serverIndex, packetXml);
         }
 
         /// <summary>
