@@ -311,8 +311,7 @@ namespace Connectivity.Library.Conversions
         public static void AddNodeToPackage(ref Package package, string aspectName, string attrName , XmlNode node)
         {
             XmlDocument packetXml = new XmlDocument();
-            XmlNode paramNodeTmp = packetXml.ImportNode(node, true);
-            packetXml.AppendChild(paramNodeTmp);
+            packetXml.AppendChild(packetXml.ImportNode(node, true));
 
             XmlElement xEle = (XmlElement)node;
             string serverIndex = (null != attrName) ? xEle.GetAttribute(attrName) : null;
@@ -328,8 +327,7 @@ namespace Connectivity.Library.Conversions
         public static void AddNodeToPackage2(ref Package package, string aspectName, string serverIndex, XmlNode node)
         {
             XmlDocument packetXml = new XmlDocument();
-            XmlNode paramNodeTmp = packetXml.ImportNode(node, true);
-            packetXml.AppendChild(paramNodeTmp);
+            packetXml.AppendChild(packetXml.ImportNode(node, true));
 
             Connectivity.Library.Common.ContentCenter.Objects.DeltaPublisher.
                 UpdatePacket(ref package, aspectName, serverIndex, packetXml);
