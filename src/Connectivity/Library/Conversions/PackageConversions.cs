@@ -358,9 +358,9 @@ namespace Connectivity.Library.Conversions
                 throw new System.Exception("familyXmlRoot = null");
 
             ArrayList packetsRef = newObjType.PacketsRef;
-            int packets = packetsRef.Count;
+            int packetCount = packetsRef.Count;
             
-            for (int i = 0; i < packets; ++i)
+            for (int i = 0; i < packetCount; ++i)
             {
                 PackagePacket packet = (PackagePacket)packetsRef[i];
                 if (string.Compare(packet.PacketAspect, "FamilyStrings", false) == 0)
