@@ -34,11 +34,11 @@ namespace Connectivity.Library.Conversions
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(translatedStr);
 
-            ArrayList pkst_lst = package.Objects[0].ObjectTypes[0].PacketsRef;
-            for (int inx = pkst_lst.Count - 1; inx >= 0; inx--)
+            ArrayList pktList = package.Objects[0].ObjectTypes[0].PacketsRef;
+            for (int inx = pktList.Count - 1; inx >= 0; inx--)
             {
-                PackagePacket pkst = (PackagePacket)pkst_lst[inx];
-                string aspect = pkst.PacketAspect;
+                PackagePacket pkt = (PackagePacket)pktList[inx];
+                string aspect = pkt.PacketAspect;
 
                 if ((string.Compare(aspect, "FamilyDeltaTable", true) == 0) ||
                     (string.Compare(aspect, "FamilyParamDelta", true) == 0) ||
@@ -54,13 +54,13 @@ namespace Connectivity.Library.Conversions
                     //about them as they would have been already translated in
                     //TranslateFullXML. Hence we remove the packets from the list
                 {
-                    pkst_lst.RemoveAt(inx);
+                    pktList.RemoveAt(inx);
                 }
                 else if (string.Compare(aspect, "FamilyParameters") == 0)
                     //For the FamilyParameter packets we will need to remove
                     //attributes that we no longer want in the packets
                 {
-                    XmlDocument xDoc = pkst.Data.GetDataXML();
+                    XmlDocument xDoc = pkt.Data.GetDataXML();
                     if (null != xDoc)
                     {
                         XmlElement parXmlElem = xDoc.DocumentElement;
@@ -76,7 +76,7 @@ namespace Connectivity.Library.Conversions
                                     parXmlElem.RemoveChild(oldXmlNode);
                                 }
                             }
-                            pkst.Data.SetDataXML(xDoc);
+                            pkt.Data.SetDataXML(xDoc);
                         }
                     }
                 }
