@@ -34,11 +34,11 @@ namespace Connectivity.Library.Conversions
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(translatedStr);
 
-            ArrayList pkst_lst = (ArrayList)package.Objects[0].ObjectTypes[0].PacketsRef;
-            for (int inx = pkst_lst.Count - 1; inx >= 0; inx--)
+            ArrayList pktList = package.Objects[0].ObjectTypes[0].PacketsRef;
+            for (int inx = pktList.Count - 1; inx >= 0; inx--)
             {
-                PackagePacket pkst = (PackagePacket)pkst_lst[inx];
-                string aspect = pkst.PacketAspect;
+                PackagePacket pkt = (PackagePacket)pktList[inx];
+                string aspect = pkt.PacketAspect;
 
                 if ((string.Compare(aspect, "FamilyDeltaTable", true) == 0) ||
                     (string.Compare(aspect, "FamilyParamDelta", true) == 0) ||
@@ -54,13 +54,13 @@ namespace Connectivity.Library.Conversions
                     //about them as they would have been already translated in
                     //TranslateFullXML. Hence we remove the packets from the list
                 {
-                    pkst_lst.RemoveAt(inx);
+                    pktList.RemoveAt(inx);
                 }
                 else if (string.Compare(aspect, "FamilyParameters") == 0)
                     //For the FamilyParameter packets we will need to remove
                     //attributes that we no longer want in the packets
                 {
-                    XmlDocument xDoc = pkst.Data.GetDataXML();
+                    XmlDocument xDoc = pkt.Data.GetDataXML();
                     if (null != xDoc)
                     {
                         XmlElement parXmlElem = xDoc.DocumentElement;
@@ -76,7 +76,7 @@ namespace Connectivity.Library.Conversions
                                     parXmlElem.RemoveChild(oldXmlNode);
                                 }
                             }
-                            pkst.Data.SetDataXML(xDoc);
+                            pkt.Data.SetDataXML(xDoc);
                         }
                     }
                 }
@@ -310,16 +310,15 @@ namespace Connectivity.Library.Conversions
         /// <param name="node">XmlNode data to be added in the package</param>
         public static void AddNodeToPackage(ref Package package, string aspectName, string attrName , XmlNode node)
         {
-            XmlDocument familyParametersTemp = new XmlDocument();
-            XmlNode paramNodeTmp = familyParametersTemp.ImportNode(node, true);
-            familyParametersTemp.AppendChild(paramNodeTmp);
+            XmlDocument packetXml = new XmlDocument();
+            packetXml.AppendChild(packetXml.ImportNode(node, true));
 
             XmlElement xEle = (XmlElement)node;
             string serverIndex = (null != attrName) ? xEle.GetAttribute(attrName) : null;
 
             Connectivity.Library.Common.ContentCenter.Objects.DeltaPublisher.
                 UpdatePacket(ref package, aspectName, 
-                serverIndex, familyParametersTemp);
+                serverIndex, packetXml);
         }
 
         /// <summary>
@@ -327,12 +326,11 @@ namespace Connectivity.Library.Conversions
         /// </summary>
         public static void AddNodeToPackage2(ref Package package, string aspectName, string serverIndex, XmlNode node)
         {
-            XmlDocument familyParametersTemp = new XmlDocument();
-            XmlNode paramNodeTmp = familyParametersTemp.ImportNode(node, true);
-            familyParametersTemp.AppendChild(paramNodeTmp);
+            XmlDocument packetXml = new XmlDocument();
+            packetXml.AppendChild(packetXml.ImportNode(node, true));
 
             Connectivity.Library.Common.ContentCenter.Objects.DeltaPublisher.
-                UpdatePacket(ref package, aspectName, serverIndex, familyParametersTemp);
+                UpdatePacket(ref package, aspectName, serverIndex, packetXml);
         }
 
         /// <summary>
@@ -360,9 +358,9 @@ namespace Connectivity.Library.Conversions
                 throw new System.Exception("familyXmlRoot = null");
 
             ArrayList packetsRef = newObjType.PacketsRef;
-            int packets = packetsRef.Count;
+            int packetCount = packetsRef.Count;
             
-            for (int i = 0; i < packets; ++i)
+            for (int i = 0; i < packetCount; ++i)
             {
                 PackagePacket packet = (PackagePacket)packetsRef[i];
                 if (string.Compare(packet.PacketAspect, "FamilyStrings", false) == 0)
