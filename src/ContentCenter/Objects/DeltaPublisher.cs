@@ -44,20 +44,20 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		public static void UpdatePacket( ref ContentPackage.Package package, string aspect, string index, XmlDocument dataXml)
 		{
 			if (dataXml == null) {return;}
-			ContentPackage.PackageObjectType packageObjType1 = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
+			ContentPackage.PackageObjectType familyObjType = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
 
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) packageObjType1.GetPackagePacket(aspect,XmlSchemaNamespace,index);
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) familyObjType.GetPackagePacket(aspect,XmlSchemaNamespace,index);
 
 			//if the packet exists set the data or create a new packet with the xml data.
-			if (packet1 != null)
+			if (packet != null)
 			{
-				packet1.Data.SetDataXML(dataXml);
+				packet.Data.SetDataXML(dataXml);
 			}
 			else
 			{
-				packet1 = (ContentPackage.PackagePacket)packageObjType1.AddPackagePacket(aspect,XmlSchemaNamespace,index);
-				packet1.Data.SetDataXML(dataXml);
-				packet1.Data.Format = "XML"; 
+				packet = (ContentPackage.PackagePacket)familyObjType.AddPackagePacket(aspect,XmlSchemaNamespace,index);
+				packet.Data.SetDataXML(dataXml);
+				packet.Data.Format = "XML"; 
 			}
 		}
 
@@ -65,19 +65,19 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		public static void UpdatePacket( ref ContentPackage.Package package, string aspect, string index, string sXml)
 		{
 			if (sXml == "") {return;}
-			ContentPackage.PackageObjectType packageObjType1 = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) packageObjType1.GetPackagePacket(aspect,XmlSchemaNamespace,index);
+			ContentPackage.PackageObjectType familyObjType = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) familyObjType.GetPackagePacket(aspect,XmlSchemaNamespace,index);
 
 			//if the packet exists set the data or create a new packet with the xml data
-			if (packet1 != null)
+			if (packet != null)
 			{
-				packet1.Data.SetXMLString(sXml);
+				packet.Data.SetXMLString(sXml);
 			}
 			else
 			{
-				packet1 = (ContentPackage.PackagePacket)packageObjType1.AddPackagePacket(aspect,XmlSchemaNamespace,index);
-				packet1.Data.SetXMLString(sXml);
-				packet1.Data.Format = "XML";
+				packet = (ContentPackage.PackagePacket)familyObjType.AddPackagePacket(aspect,XmlSchemaNamespace,index);
+				packet.Data.SetXMLString(sXml);
+				packet.Data.Format = "XML";
 			}
 
 		}
@@ -92,24 +92,24 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		public static void UpdatePacket( ref ContentPackage.Package package, string aspect, string index, byte[] bytes, string format)
 		{
 			if (bytes == null) {return;}
-			ContentPackage.PackageObjectType packageObjType1 = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) packageObjType1.GetPackagePacket(aspect,XmlSchemaNamespace,index);
+			ContentPackage.PackageObjectType familyObjType = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) familyObjType.GetPackagePacket(aspect,XmlSchemaNamespace,index);
 
 			//if the packet exists set the data or create a new packet with the xml data
-			if (packet1 == null) 
+			if (packet == null) 
 			{
-				packet1 = (ContentPackage.PackagePacket)packageObjType1.AddPackagePacket(aspect,XmlSchemaNamespace,index);
+				packet = (ContentPackage.PackagePacket)familyObjType.AddPackagePacket(aspect,XmlSchemaNamespace,index);
 			}
 			
-			packet1.Data.SetDataUncompressedBytes(bytes);
-			packet1.Data.Format = format;
+			packet.Data.SetDataUncompressedBytes(bytes);
+			packet.Data.Format = format;
 		}
 
 		public static int getDerivationDepth(ContentPackage.Package package)
 		{
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) package.Objects[0].GetObjectType("Family",XmlSchemaNamespace).GetPackagePacket("DerivativeFamilyInfo", XmlSchemaNamespace, null);
-			if(packet1 == null) return 0;
-			XmlDocument influenceDataFamilyXml = packet1.Data.GetDataXML();
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) package.Objects[0].GetObjectType("Family",XmlSchemaNamespace).GetPackagePacket("DerivativeFamilyInfo", XmlSchemaNamespace, null);
+			if(packet == null) return 0;
+			XmlDocument influenceDataFamilyXml = packet.Data.GetDataXML();
 
 			XmlNode depthAttr = influenceDataFamilyXml.SelectSingleNode(xPath_DerivedRevision);
 			int depth = 0;
