@@ -109,9 +109,9 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		{
 			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) package.Objects[0].GetObjectType("Family",XmlSchemaNamespace).GetPackagePacket("DerivativeFamilyInfo", XmlSchemaNamespace, null);
 			if(packet == null) return 0;
-			XmlDocument influenceDataFamilyXml = packet.Data.GetDataXML();
+			XmlDocument derivedFamilyInfoXml = packet.Data.GetDataXML();
 
-			XmlNode depthAttr = influenceDataFamilyXml.SelectSingleNode(xPath_DerivedRevision);
+			XmlNode depthAttr = derivedFamilyInfoXml.SelectSingleNode(xPath_DerivedRevision);
 			int depth = 0;
 			if(depthAttr != null)
 			{
