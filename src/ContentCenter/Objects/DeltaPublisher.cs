@@ -910,19 +910,19 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			DataTable newTable = new DataTable();
 			newTable = table.Copy();   
 			table.Rows.Clear();
-			Dictionary<string, DataRow> RID2Pos = new Dictionary<string, DataRow>(); 
+			Dictionary<string, DataRow> RID2Row = new Dictionary<string, DataRow>(); 
 
 			foreach(DataRow dr in newTable.Rows)
 			{
 				string RID = dr["RID"].ToString();
-				RID2Pos.Add(RID, dr);
+				RID2Row.Add(RID, dr);
 			}
 
 			foreach(string RID in inUsingRows)
 			{
-				if(RID2Pos.ContainsKey(RID))
+				if(RID2Row.ContainsKey(RID))
 				{
-					DataRow dr_old = RID2Pos[RID];
+					DataRow dr_old = RID2Row[RID];
 					DataRow dr = table.NewRow();
 					
 					foreach(DataColumn dc in table.Columns)
