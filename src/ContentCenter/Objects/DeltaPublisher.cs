@@ -907,12 +907,12 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		{
 			DataSet ds = GenerateDeltaDataSet(familyTableXml);
 			DataTable table = ds.Tables["TableData"];
-			DataTable newTable = new DataTable();
-			newTable = table.Copy();   
+			DataTable oldTable = new DataTable();
+			oldTable = table.Copy();   
 			table.Rows.Clear();
 			Dictionary<string, DataRow> RID2Row = new Dictionary<string, DataRow>(); 
 
-			foreach(DataRow dr in newTable.Rows)
+			foreach(DataRow dr in oldTable.Rows)
 			{
 				string RID = dr["RID"].ToString();
 				RID2Row.Add(RID, dr);
@@ -933,7 +933,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 					table.Rows.Add(dr);
 				}
 			}
-			foreach(DataRow dr_old in newTable.Rows)
+			foreach(DataRow dr_old in oldTable.Rows)
 			{
 				if(!inUsingRows.Contains(dr_old["RID"].ToString()))
 				{
@@ -942,7 +942,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 
 			//now write back
-			newTable.Clear();
+			oldTable.Clear();
 			MemoryStream stream = new MemoryStream();
 			ds.WriteXml(stream, XmlWriteMode.WriteSchema);
 			stream.Position = 0;
