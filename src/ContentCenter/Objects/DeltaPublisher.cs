@@ -833,7 +833,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 
 			//cell level modification must be done after all the other modification because cell deletion must retore an emptyness cell
-			Hashtable deletedCellRID2Pos = new Hashtable();
+			Hashtable deletedCellPos2srcPos = new Hashtable();
 			Hashtable deletedCellDRID2Pos = new Hashtable();
 
 			sRID2Pos.Clear();
@@ -852,7 +852,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			
 			//now deleting cells that should be deleted because the content change.
 			//deleted cell should restore the cell to the content that's written in the deltaTable
-			deletedCellRID2Pos.Clear();
+			deletedCellPos2srcPos.Clear();
 			for(int i = 0; i < deletedCellDT.Rows.Count; i++)
 			{
 				DataRow deletedCell = deletedCellDT.Rows[i];
@@ -862,11 +862,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 				if(sRID2Pos.Contains(deletedCellRID))
 				{
-					deletedCellRID2Pos.Add(deletedCellDRID2Pos[deletedCellRID], sRID2Pos[deletedCellRID]);
+					deletedCellPos2srcPos.Add(deletedCellDRID2Pos[deletedCellRID], sRID2Pos[deletedCellRID]);
 				}
 				else
 				{
-					deletedCellRID2Pos.Add(deletedCellDRID2Pos[deletedCellRID], null);
+					deletedCellPos2srcPos.Add(deletedCellDRID2Pos[deletedCellRID], null);
 				}
 			}
 			//perform deleting
@@ -874,9 +874,9 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 				DataRow deletedCell = deletedCellDT.Rows[i];
 				DataRow sourceDR = null;
-				if(deletedCellRID2Pos[i] != null)
+				if(deletedCellPos2srcPos[i] != null)
 				{
-					sourceDR = table.Rows[(int)deletedCellRID2Pos[i]];
+					sourceDR = table.Rows[(int)deletedCellPos2srcPos[i]];
 					if(sourceDR != null)
 					{
 						foreach(DataColumn dc in deletedCellDT.Columns)
