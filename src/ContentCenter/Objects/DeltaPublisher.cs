@@ -1338,10 +1338,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				Hashtable props = (Hashtable)newRowIdMap[rid];
 				for (int j = 0; j < mergingDS.Tables[0].Columns.Count; j++)
 				{
-					DataColumn newColumn1 = mergingDS.Tables[0].Columns[j];
-					if (props.ContainsKey(newColumn1.ColumnName))
+					DataColumn mergingColumn = mergingDS.Tables[0].Columns[j];
+					if (props.ContainsKey(mergingColumn.ColumnName))
 					{ 
-						newRow[newColumn1.ColumnName] = props[newColumn1.ColumnName].ToString();
+						newRow[mergingColumn.ColumnName] = props[mergingColumn.ColumnName].ToString();
 					}
 				}
 				
