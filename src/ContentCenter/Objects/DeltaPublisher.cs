@@ -1373,11 +1373,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 					{
 						string formula_s = c.ExtendedProperties["formula"].ToString();
 						formula_s = formula_s.Substring(1, formula_s.Length - 2);
-						string[] temp = formula_s.Split(';');
+						string[] rangeValues = formula_s.Split(';');
 						formula_s = "[";
-						for (int i = 0; i < temp.Length; i++)
+						for (int i = 0; i < rangeValues.Length; i++)
 						{
-							formula_s += temp[i];
+							formula_s += rangeValues[i];
 							if (i < 3)
 							{
 								formula_s += ";";
@@ -1387,7 +1387,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 								break;
 							}
 						}
-						for (int j = 0; j < 3-temp.Length; j++)
+						for (int j = 0; j < 3-rangeValues.Length; j++)
 						{
 							formula_s += ";";
 						}
