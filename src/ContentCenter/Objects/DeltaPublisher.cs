@@ -1425,7 +1425,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			userObjType.GetObjectDataIndexes("FamilyResDelta", XmlSchemaNamespace, out arrResDeltaDataIndexes);
 			if (arrResDeltaDataIndexes == null) return;
 			 
-			for (int i = arrResDeltaDataIndexes.Count, j = 0; j < i; j++)
+			for (int indexCount = arrResDeltaDataIndexes.Count, j = 0; j < indexCount; j++)
 			{					
 				ContentPackage.PackagePacket packet = userObjType.GetPacket("FamilyResDelta", XmlSchemaNamespace, (string)arrResDeltaDataIndexes[j]);  
 				if (packet == null) continue;
