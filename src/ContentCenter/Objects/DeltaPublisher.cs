@@ -1471,11 +1471,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			XmlNodeList CCDeltaNodeList = deltaXML.SelectNodes("/FamilyResDelta//CCDelta"); // make it an absolute path to make it perform better.
 			if (CCDeltaNodeList == null) return;
 
-			List<string> found_igv = new List<string>();
+			List<string> foundLanguages = new List<string>();
 			foreach (XmlNode CCDelta in CCDeltaNodeList)
 			{
-				string igv = ((XmlElement)CCDelta).GetAttribute("Index");
-				found_igv.Add(igv);
+				string language = ((XmlElement)CCDelta).GetAttribute("Index");
+				foundLanguages.Add(language);
 				foreach (string sResId in res2Deltas.Keys)
 				{
 					string format_s = string.Format("./Resource[@resid = \"{0}\"]", sResId);
@@ -1489,14 +1489,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				}
 			}
 
-			//Now we check if i_gv exists
+			//Now we check if each language exists
 
-			foreach (string igv in DeltaUtils.m_AllCCLanguages)
+			foreach (string language in DeltaUtils.m_AllCCLanguages)
 			{
-				if (!found_igv.Contains(igv))
+				if (!foundLanguages.Contains(language))
 				{
 					XmlElement CCDelta_clone = (XmlElement)deltaXML.SelectSingleNode("/FamilyResDelta/CCDelta").CloneNode(true);
-					CCDelta_clone.SetAttribute("Index", igv);
+					CCDelta_clone.SetAttribute("Index", language);
 					deltaXML.DocumentElement.AppendChild(CCDelta_clone);
 				}
 			}
