@@ -185,9 +185,9 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			//Family Table
 			retVal = GenerateTableDeltas(servObjectType, userObjectType);
 			//Family Resources...
-			FamResourceDeltaGen ds = new FamResourceDeltaGen(servObjectType, userObjectType);
-			ds.GenerateDeltasAndUpdatePackage();
-			if(ds.AnyDiffFound)
+			FamResourceDeltaGen famResGen = new FamResourceDeltaGen(servObjectType, userObjectType);
+			famResGen.GenerateDeltasAndUpdatePackage();
+			if(famResGen.AnyDiffFound)
 			{
 				retVal = true;
 			}
