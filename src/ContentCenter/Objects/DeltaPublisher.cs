@@ -44,20 +44,20 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		public static void UpdatePacket( ref ContentPackage.Package package, string aspect, string index, XmlDocument dataXml)
 		{
 			if (dataXml == null) {return;}
-			ContentPackage.PackageObjectType packageObjType1 = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
+			ContentPackage.PackageObjectType familyObjType = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
 
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) packageObjType1.GetPackagePacket(aspect,XmlSchemaNamespace,index);
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) familyObjType.GetPackagePacket(aspect,XmlSchemaNamespace,index);
 
 			//if the packet exists set the data or create a new packet with the xml data.
-			if (packet1 != null)
+			if (packet != null)
 			{
-				packet1.Data.SetDataXML(dataXml);
+				packet.Data.SetDataXML(dataXml);
 			}
 			else
 			{
-				packet1 = (ContentPackage.PackagePacket)packageObjType1.AddPackagePacket(aspect,XmlSchemaNamespace,index);
-				packet1.Data.SetDataXML(dataXml);
-				packet1.Data.Format = "XML"; 
+				packet = (ContentPackage.PackagePacket)familyObjType.AddPackagePacket(aspect,XmlSchemaNamespace,index);
+				packet.Data.SetDataXML(dataXml);
+				packet.Data.Format = "XML"; 
 			}
 		}
 
@@ -65,19 +65,19 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		public static void UpdatePacket( ref ContentPackage.Package package, string aspect, string index, string sXml)
 		{
 			if (sXml == "") {return;}
-			ContentPackage.PackageObjectType packageObjType1 = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) packageObjType1.GetPackagePacket(aspect,XmlSchemaNamespace,index);
+			ContentPackage.PackageObjectType familyObjType = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) familyObjType.GetPackagePacket(aspect,XmlSchemaNamespace,index);
 
 			//if the packet exists set the data or create a new packet with the xml data
-			if (packet1 != null)
+			if (packet != null)
 			{
-				packet1.Data.SetXMLString(sXml);
+				packet.Data.SetXMLString(sXml);
 			}
 			else
 			{
-				packet1 = (ContentPackage.PackagePacket)packageObjType1.AddPackagePacket(aspect,XmlSchemaNamespace,index);
-				packet1.Data.SetXMLString(sXml);
-				packet1.Data.Format = "XML";
+				packet = (ContentPackage.PackagePacket)familyObjType.AddPackagePacket(aspect,XmlSchemaNamespace,index);
+				packet.Data.SetXMLString(sXml);
+				packet.Data.Format = "XML";
 			}
 
 		}
@@ -92,26 +92,26 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		public static void UpdatePacket( ref ContentPackage.Package package, string aspect, string index, byte[] bytes, string format)
 		{
 			if (bytes == null) {return;}
-			ContentPackage.PackageObjectType packageObjType1 = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) packageObjType1.GetPackagePacket(aspect,XmlSchemaNamespace,index);
+			ContentPackage.PackageObjectType familyObjType = package.Objects[0].GetObjectType("Family",XmlSchemaNamespace);
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) familyObjType.GetPackagePacket(aspect,XmlSchemaNamespace,index);
 
 			//if the packet exists set the data or create a new packet with the xml data
-			if (packet1 == null) 
+			if (packet == null) 
 			{
-				packet1 = (ContentPackage.PackagePacket)packageObjType1.AddPackagePacket(aspect,XmlSchemaNamespace,index);
+				packet = (ContentPackage.PackagePacket)familyObjType.AddPackagePacket(aspect,XmlSchemaNamespace,index);
 			}
 			
-			packet1.Data.SetDataUncompressedBytes(bytes);
-			packet1.Data.Format = format;
+			packet.Data.SetDataUncompressedBytes(bytes);
+			packet.Data.Format = format;
 		}
 
 		public static int getDerivationDepth(ContentPackage.Package package)
 		{
-			ContentPackage.PackagePacket packet1 = (ContentPackage.PackagePacket) package.Objects[0].GetObjectType("Family",XmlSchemaNamespace).GetPackagePacket("DerivativeFamilyInfo", XmlSchemaNamespace, null);
-			if(packet1 == null) return 0;
-			XmlDocument influenceDataFamilyXml = packet1.Data.GetDataXML();
+			ContentPackage.PackagePacket packet = (ContentPackage.PackagePacket) package.Objects[0].GetObjectType("Family",XmlSchemaNamespace).GetPackagePacket("DerivativeFamilyInfo", XmlSchemaNamespace, null);
+			if(packet == null) return 0;
+			XmlDocument derivedFamilyInfoXml = packet.Data.GetDataXML();
 
-			XmlNode depthAttr = influenceDataFamilyXml.SelectSingleNode(xPath_DerivedRevision);
+			XmlNode depthAttr = derivedFamilyInfoXml.SelectSingleNode(xPath_DerivedRevision);
 			int depth = 0;
 			if(depthAttr != null)
 			{
@@ -833,7 +833,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 
 			//cell level modification must be done after all the other modification because cell deletion must retore an emptyness cell
-			Hashtable deletedCellRID2Pos = new Hashtable();
+			Hashtable deletedCellPos2srcPos = new Hashtable();
 			Hashtable deletedCellDRID2Pos = new Hashtable();
 
 			sRID2Pos.Clear();
@@ -852,7 +852,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			
 			//now deleting cells that should be deleted because the content change.
 			//deleted cell should restore the cell to the content that's written in the deltaTable
-			deletedCellRID2Pos.Clear();
+			deletedCellPos2srcPos.Clear();
 			for(int i = 0; i < deletedCellDT.Rows.Count; i++)
 			{
 				DataRow deletedCell = deletedCellDT.Rows[i];
@@ -862,11 +862,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 				if(sRID2Pos.Contains(deletedCellRID))
 				{
-					deletedCellRID2Pos.Add(deletedCellDRID2Pos[deletedCellRID], sRID2Pos[deletedCellRID]);
+					deletedCellPos2srcPos.Add(deletedCellDRID2Pos[deletedCellRID], sRID2Pos[deletedCellRID]);
 				}
 				else
 				{
-					deletedCellRID2Pos.Add(deletedCellDRID2Pos[deletedCellRID], null);
+					deletedCellPos2srcPos.Add(deletedCellDRID2Pos[deletedCellRID], null);
 				}
 			}
 			//perform deleting
@@ -874,9 +874,9 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			{
 				DataRow deletedCell = deletedCellDT.Rows[i];
 				DataRow sourceDR = null;
-				if(deletedCellRID2Pos[i] != null)
+				if(deletedCellPos2srcPos[i] != null)
 				{
-					sourceDR = table.Rows[(int)deletedCellRID2Pos[i]];
+					sourceDR = table.Rows[(int)deletedCellPos2srcPos[i]];
 					if(sourceDR != null)
 					{
 						foreach(DataColumn dc in deletedCellDT.Columns)
@@ -907,22 +907,22 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 		{
 			DataSet ds = GenerateDeltaDataSet(familyTableXml);
 			DataTable table = ds.Tables["TableData"];
-			DataTable newTable = new DataTable();
-			newTable = table.Copy();   
+			DataTable oldTable = new DataTable();
+			oldTable = table.Copy();   
 			table.Rows.Clear();
-			Dictionary<string, DataRow> RID2Pos = new Dictionary<string, DataRow>(); 
+			Dictionary<string, DataRow> RID2Row = new Dictionary<string, DataRow>(); 
 
-			foreach(DataRow dr in newTable.Rows)
+			foreach(DataRow dr in oldTable.Rows)
 			{
 				string RID = dr["RID"].ToString();
-				RID2Pos.Add(RID, dr);
+				RID2Row.Add(RID, dr);
 			}
 
 			foreach(string RID in inUsingRows)
 			{
-				if(RID2Pos.ContainsKey(RID))
+				if(RID2Row.ContainsKey(RID))
 				{
-					DataRow dr_old = RID2Pos[RID];
+					DataRow dr_old = RID2Row[RID];
 					DataRow dr = table.NewRow();
 					
 					foreach(DataColumn dc in table.Columns)
@@ -933,7 +933,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 					table.Rows.Add(dr);
 				}
 			}
-			foreach(DataRow dr_old in newTable.Rows)
+			foreach(DataRow dr_old in oldTable.Rows)
 			{
 				if(!inUsingRows.Contains(dr_old["RID"].ToString()))
 				{
@@ -942,7 +942,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			}
 
 			//now write back
-			newTable.Clear();
+			oldTable.Clear();
 			MemoryStream stream = new MemoryStream();
 			ds.WriteXml(stream, XmlWriteMode.WriteSchema);
 			stream.Position = 0;
@@ -1338,10 +1338,10 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				Hashtable props = (Hashtable)newRowIdMap[rid];
 				for (int j = 0; j < mergingDS.Tables[0].Columns.Count; j++)
 				{
-					DataColumn newColumn1 = mergingDS.Tables[0].Columns[j];
-					if (props.ContainsKey(newColumn1.ColumnName))
+					DataColumn mergingColumn = mergingDS.Tables[0].Columns[j];
+					if (props.ContainsKey(mergingColumn.ColumnName))
 					{ 
-						newRow[newColumn1.ColumnName] = props[newColumn1.ColumnName].ToString();
+						newRow[mergingColumn.ColumnName] = props[mergingColumn.ColumnName].ToString();
 					}
 				}
 				
@@ -1373,11 +1373,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 					{
 						string formula_s = c.ExtendedProperties["formula"].ToString();
 						formula_s = formula_s.Substring(1, formula_s.Length - 2);
-						string[] temp = formula_s.Split(';');
+						string[] rangeValues = formula_s.Split(';');
 						formula_s = "[";
-						for (int i = 0; i < temp.Length; i++)
+						for (int i = 0; i < rangeValues.Length; i++)
 						{
-							formula_s += temp[i];
+							formula_s += rangeValues[i];
 							if (i < 3)
 							{
 								formula_s += ";";
@@ -1387,7 +1387,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 								break;
 							}
 						}
-						for (int j = 0; j < 3-temp.Length; j++)
+						for (int j = 0; j < 3-rangeValues.Length; j++)
 						{
 							formula_s += ";";
 						}
@@ -1425,7 +1425,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			userObjType.GetObjectDataIndexes("FamilyResDelta", XmlSchemaNamespace, out arrResDeltaDataIndexes);
 			if (arrResDeltaDataIndexes == null) return;
 			 
-			for (int i = arrResDeltaDataIndexes.Count, j = 0; j < i; j++)
+			for (int indexCount = arrResDeltaDataIndexes.Count, j = 0; j < indexCount; j++)
 			{					
 				ContentPackage.PackagePacket packet = userObjType.GetPacket("FamilyResDelta", XmlSchemaNamespace, (string)arrResDeltaDataIndexes[j]);  
 				if (packet == null) continue;
@@ -1471,11 +1471,11 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 			XmlNodeList CCDeltaNodeList = deltaXML.SelectNodes("/FamilyResDelta//CCDelta"); // make it an absolute path to make it perform better.
 			if (CCDeltaNodeList == null) return;
 
-			List<string> found_igv = new List<string>();
+			List<string> foundLanguages = new List<string>();
 			foreach (XmlNode CCDelta in CCDeltaNodeList)
 			{
-				string igv = ((XmlElement)CCDelta).GetAttribute("Index");
-				found_igv.Add(igv);
+				string language = ((XmlElement)CCDelta).GetAttribute("Index");
+				foundLanguages.Add(language);
 				foreach (string sResId in res2Deltas.Keys)
 				{
 					string format_s = string.Format("./Resource[@resid = \"{0}\"]", sResId);
@@ -1489,14 +1489,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
 				}
 			}
 
-			//Now we check if i_gv exists
+			//Now we check if each language exists
 
-			foreach (string igv in DeltaUtils.m_AllCCLanguages)
+			foreach (string language in DeltaUtils.m_AllCCLanguages)
 			{
-				if (!found_igv.Contains(igv))
+				if (!foundLanguages.Contains(language))
 				{
 					XmlElement CCDelta_clone = (XmlElement)deltaXML.SelectSingleNode("/FamilyResDelta/CCDelta").CloneNode(true);
-					CCDelta_clone.SetAttribute("Index", igv);
+					CCDelta_clone.SetAttribute("Index", language);
 					deltaXML.DocumentElement.AppendChild(CCDelta_clone);
 				}
 			}
