@@ -20,8 +20,7 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
     public class MessageBoxForm : Form
     {
         /// <summary>
-        /// Gap in pixels between neighbouring buttons in the help layout of AlignButtons; the
-        /// centred layout uses the literal 10 instead.
+        /// Gap in pixels between neighbouring buttons in both layouts of AlignButtons.
         /// </summary>
         private const int MARGIN = 10;
 
@@ -384,14 +383,14 @@ namespace Connectivity.Library.Common.ContentCenter.Objects
                     case 2:
                         // Leaves a 10-pixel gap centred on the form: for Width 541, Button1 sits
                         // at 162 and ends at 265, and Button2 starts at 275.
-                        btnButton1.Left = (Width - 10) / 2 - size.Width;
-                        btnButton2.Left = (Width + 10) / 2;
+                        btnButton1.Left = (Width - MARGIN) / 2 - size.Width;
+                        btnButton2.Left = (Width + MARGIN) / 2;
                         break;
                     case 3:
                         {
                             btnButton2.Left = (Width - size.Width) / 2;
-                            btnButton1.Left = btnButton2.Left - 10 - size.Width;
-                            btnButton3.Left = btnButton2.Left + 10 + size.Width;
+                            btnButton1.Left = btnButton2.Left - MARGIN - size.Width;
+                            btnButton3.Left = btnButton2.Left + MARGIN + size.Width;
                             break;
                         }
                     default:
