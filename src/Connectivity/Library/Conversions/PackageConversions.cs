@@ -10,7 +10,7 @@ namespace Connectivity.Library.Conversions
     public class PackageConversions
     {
         static string netFAMILY_STRINGS = "FamilyStrings";
-        static string netCATEGOY_STR = "Category";
+        static string netCATEGORY_STR = "Category";
 
         //categories element storing declared categories
         static string netCATEGORIES = "Categories";
@@ -71,7 +71,7 @@ namespace Connectivity.Library.Conversions
                             {
                                 XmlNode oldXmlNode = xNodeList[j];
                                 if((null != oldXmlNode) && 
-                                    (string.Compare( oldXmlNode.Name, netCATEGOY_STR, true) != 0))
+                                    (string.Compare( oldXmlNode.Name, netCATEGORY_STR, true) != 0))
                                 {
                                     parXmlElem.RemoveChild(oldXmlNode);
                                 }
